@@ -141,6 +141,14 @@ namespace Zenbevan.CloudAPI.Data
         public string errtype { get; set; } = "";
     }
 
+    public class Cloud115FileListInfo
+    {
+    }
+
+    public class Cloud115AddOfflineResponseTask
+    {
+    }
+
     public class Cloud115AddOfflineResponse
     {
         public bool state { get; set; }

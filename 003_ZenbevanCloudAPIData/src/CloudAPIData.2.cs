@@ -1,16 +1,10 @@
 using System.Collections.Generic;
-using RestSharp.Deserializers;
 
 namespace Zenbevan.CloudAPI.Data
 {
     public class Cloud115MyInfo
     {
         public bool state { get; set; }
-        /// <summary>
-        /// Maps the JSON key "data" explicitly through RestSharp's DeserializeAs, so renaming this
-        /// property does not break deserialization.
-        /// </summary>
-        [DeserializeAs(Name = "data")]
         public Cloud115InfoData data { get; set; }    
     }
     

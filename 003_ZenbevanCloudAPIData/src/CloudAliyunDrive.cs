@@ -21,6 +21,10 @@ namespace Zenbevan.CloudAPI.Data
     }
 
     //登录
+    public class CloudAliyunDriveResultContent<T>
+    {
+    }
+
     public class CloudAliyunDriveResult<T>
     {
         /// <summary>
@@ -247,6 +251,9 @@ namespace Zenbevan.CloudAPI.Data
         [Newtonsoft.Json.JsonProperty("Content-Type")]
         public string ContentType { get; set; }
     }
+    public class CloudAliyunFileRequest
+    {
+    }
     public class CloudAliyunDriveBatchRequest
     {
         public CloudAliyunFileRequest[] requests { get; set; }
@@ -281,6 +288,10 @@ namespace Zenbevan.CloudAPI.Data
         /// A public field rather than a property. Newtonsoft still fills it by name.
         /// </summary>
         public List<CloudAliyunDriveFileDeleteResult> responses;
+    }
+
+    public class CloudAliyunDrivePartialUploadError
+    {
     }
 
     public class CloudAliyunDrivePartialUploadResult

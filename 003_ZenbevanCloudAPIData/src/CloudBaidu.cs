@@ -56,6 +56,9 @@ namespace Zenbevan.CloudAPI.Data
         public CloudBaiduCallbackData? data { get; set; }
         public CloudBaiduErrorInfo? errInfo { get; set; }
     }
+    public class CloudBaiduGetTokenData
+    {
+    }
     public class CloudBaiduGetTokenInfo
     {
         public CloudBaiduErrorInfo? errInfo { get; set; }
@@ -74,6 +77,9 @@ namespace Zenbevan.CloudAPI.Data
     }
 
     //文件列表
+    public class CloudBaiduThumbsInfo
+    {
+    }
     public class CloudBaiduFileInfo
     {
         /// <summary>
@@ -122,6 +128,9 @@ namespace Zenbevan.CloudAPI.Data
     }
 
     //文件列表
+    public class CloudBaiduFileSimpleInfo
+    {
+    }
     public class CloudBaiduFileList
     {
         public int errno { get; set; }
@@ -142,6 +151,9 @@ namespace Zenbevan.CloudAPI.Data
         public int errno { get; set; }
         public long request_id { get; set; }
         public List<CloudBaiduPhotoTimeLineInfo> list { get; set; }
+    }
+    public class CloudBaiduPhotoSimpleInfo
+    {
     }
     public class CloudBaiduPhotoRangeResult
     {

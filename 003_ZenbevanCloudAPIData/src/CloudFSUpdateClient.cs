@@ -23,6 +23,11 @@ namespace Zenbevan.CloudAPI.Data
         public List<string> UpdateFiles;
         public string ErrorMessage;
     }
+    public class FileListResult
+    {
+        public string Description { get; set; }
+        public List<string> Files { get; set; }
+    }
     public class CloudFSUpdateClient
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();

@@ -46,7 +46,7 @@ namespace Zenbevan.CloudAPI.Data
                         // TotalFiles.
                         if (long.TryParse(vars[1], out varlg))
                         {
-                            Zenbevan.CloudAPI.SharedFileInfo file = new SharedFileInfo()
+                            SharedFileInfo file = new SharedFileInfo()
                             { Name = vars[0], Size = varlg, 
                                 HashType = HashType.SHA1, 
                                 HashString = vars[2],
@@ -108,7 +108,7 @@ namespace Zenbevan.CloudAPI.Data
                         long varlg = 0;
                         if (long.TryParse(vars[1], out varlg))
                         {
-                            Zenbevan.CloudAPI.SharedFileInfo file = new SharedFileInfo()
+                            SharedFileInfo file = new SharedFileInfo()
                             { Name = vars[0], Size = varlg, HashType = HashType.SHA1, HashString = vars[2], SliceHashString = vars[3] };
                             dir.Files.Add(file);
                             dir.TotalFiles++;

@@ -32,7 +32,7 @@ namespace SharedRazorComponents.Data
     public abstract class CloudDriveCloudAPIManagerBase
     {
         public abstract Task<bool> RemoveCloudAPI(string cloudname, string username);
-        public abstract Task<bool> Login115EditThisCookie(string cookies, CancellationToken token);
+        public abstract Task<bool> Login115EditThisCookie(string cookies, CancellationToken token = default);
         /// <summary>
         /// The QR logins show the code through the given QRCodeLogin window and return when the
         /// login ends.

@@ -8,7 +8,9 @@ namespace SharedRazorComponents.Data
     /// </summary>
     public abstract class LocalFileManagerBase
     {
+        public abstract List<string> GetVolumes(bool loadUnavailableDrive);
         public abstract List<string> GetSubFolders(string parentPath);
+        public abstract List<string> GetFileSystemEntries(string parentPath);
         public abstract string Rename(string path, string newName);
         public abstract string CreateFolder(string parentPath, string folderName);
     }

@@ -7,6 +7,8 @@ namespace SharedRazorComponents.Data
     /// </summary>
     public enum MediaType : int
     {
+        None = -1,
+
         Image = 0,
 
         VideoPlayable = 1,

@@ -526,6 +526,22 @@ namespace SharedRazorComponents.Data
             }
         }
 
+        public virtual string NplayerURL
+        {
+            get
+            {
+                return "nplayer-" + this.DownloadFileURL;
+            }
+        }
+
+        public virtual string NplayerMacURL
+        {
+            get
+            {
+                return "nplayer-mac://weblink?url=" + this.DownloadFileURL;
+            }
+        }
+
         public virtual string PotplayerPlayListURL
         {
             get
@@ -538,6 +554,14 @@ namespace SharedRazorComponents.Data
             get
             {
                 return "vlc://" + this.PlayListURL;
+            }
+        }
+
+        public virtual string NplayerPlayListURL
+        {
+            get
+            {
+                return "nplayer-" + this.PlayListURL;
             }
         }
 

@@ -28,6 +28,8 @@ namespace SharedRazorComponents.Data
         public abstract long Cloud189ThreadReadLengthInKB { get; set; }
         public abstract int CloudAliyunDriveDownloadThreads { get; set; }
         public abstract long CloudAliyunDriveThreadReadLengthInKB { get; set; }
+        public abstract bool CloudAliyunDriveKeepAlive { get; set; }
+        public abstract long MaxGlobalDownloadBytesPerSecond { get; set; }
         public abstract bool EnableCloudFSFile { get; set; }
         public abstract bool SaveHashFiles { get; set; }
         /// <summary>
@@ -45,6 +47,9 @@ namespace SharedRazorComponents.Data
         public abstract bool SaveDataToCloud { get; set; }
         public abstract bool AddShareFileDir { get; set; }
         public abstract bool AddCompressFileDir { get; set; }
+        public abstract bool KeepOfficeFileHistory { get; set; }
+        public abstract bool LoadBaiduMap { get; set; }
+        public abstract string FileNameReplaceRules { get; set; }
 
         public abstract string UpdateChannel { get; set; }
     }

@@ -120,9 +120,10 @@ namespace SharedRazorComponents.Pages
         }
 
 
-        public void UpdateShare(SharedInfo info)
+        public Task UpdateShare(SharedInfo info)
         {
             SharedInfoManager.UpdateShare(info);
+            return InvokeAsync(StateHasChanged);
         }
 
 

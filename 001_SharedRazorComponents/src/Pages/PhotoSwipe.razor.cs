@@ -1,4 +1,3 @@
-using BencodeNET.Torrents;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using static SharedRazorComponents.Data.FileInfoExtra;
 
 namespace SharedRazorComponents.Pages
 {

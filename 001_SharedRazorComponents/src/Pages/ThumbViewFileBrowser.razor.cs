@@ -4,7 +4,6 @@ using Blazored.FluentValidation;
 using System;
 using System.Linq;
 using SharedRazorComponents.Data;
-using SharedRazorComponents.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -13,7 +12,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using User = SharedRazorComponents.Data.User;
 
 namespace SharedRazorComponents.Pages
 {

@@ -19,6 +19,7 @@ namespace SharedRazorComponents.Shared
         [Parameter] public CloudDriveSystemBase CloudDriveSystem { get; set; }
         [Parameter] public ServerDataBase ServerData { get; set; }
         [Parameter] public MountDataBase MountData { get; set; }
+        [Parameter] public LocalFileManagerBase LocalFileManager { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

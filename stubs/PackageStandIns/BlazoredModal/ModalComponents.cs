@@ -29,15 +29,19 @@ namespace Blazored.Modal
             builder.OpenComponent<CascadingValue<IModalService>>(0);
             builder.AddAttribute(1, "Value", ModalService);
             builder.AddAttribute(2, "IsFixed", true);
-            builder.AddAttribute(3, "ChildContent", ChildContent);
-            builder.CloseComponent();
-            foreach (var reference in ((ModalService)ModalService).Modals.ToList())
+            builder.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
             {
-                builder.OpenComponent<BlazoredModalInstance>(4);
-                builder.SetKey(reference);
-                builder.AddAttribute(5, "Reference", reference);
-                builder.CloseComponent();
-            }
+                content.AddContent(4, ChildContent);
+                // The dialogs sit inside the cascade too, so a dialog can open another one.
+                foreach (var reference in ((ModalService)ModalService).Modals.ToList())
+                {
+                    content.OpenComponent<BlazoredModalInstance>(5);
+                    content.SetKey(reference);
+                    content.AddAttribute(6, "Reference", reference);
+                    content.CloseComponent();
+                }
+            }));
+            builder.CloseComponent();
         }
 
         public void Dispose()

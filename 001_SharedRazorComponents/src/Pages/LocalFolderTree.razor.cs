@@ -89,14 +89,14 @@ public class LocalFolderTree : ComponentBase
 
     /// <summary>
     /// Loads the top level synchronously before the first render, so the tree appears on the first
-    /// pass. Root must be set by then. It is read only once, so a later change to Root does not
-    /// reload.
+    /// pass; children the root already holds (SelectLocalFolder adds free drive letters) are kept.
+    /// Root must be set by then. It is read only once, so a later change to Root does not reload.
     /// </summary>
     protected override void OnInitialized()
     {
         if (RootFiles == null)
         {
-            RootFiles = Root.LoadChildren();
+            RootFiles = Root.Children ?? Root.LoadChildren();
         }
     }
 

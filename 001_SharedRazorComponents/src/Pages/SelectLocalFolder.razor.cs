@@ -21,6 +21,16 @@ public class SelectLocalFolder : ComponentBase
     [CascadingParameter] BlazoredModalInstance? modal { get; set; }
     [Parameter] public LocalFolderTreeItem Root { get; set; }
     [Parameter] public string? DefaultSelectPath { get; set; }
+    /// <summary>
+    /// Lists under the root, beside its folders, the drive letters that are free to mount on.
+    /// </summary>
+    [Parameter] public bool LoadUnavailableDriveLetters { get; set; }
+    /// <summary>
+    /// The name of the new folder that the choice will get under it (a mount point's name); shown
+    /// with the chosen path. A drive letter takes no such folder.
+    /// </summary>
+    [Parameter] public string? NoChildName { get; set; }
+    [Parameter] public bool ShowCreateButton { get; set; } = true;
 
     [Inject]
     private BrowserService browserService { get; set; }
@@ -54,6 +64,8 @@ public class SelectLocalFolder : ComponentBase
         builder.AddMarkupContent(12, "\r\n    ");
 
         builder.OpenElement(13, "div");
+        if (ShowCreateButton)
+        {
         builder.OpenElement(14, "button");
         builder.AddAttribute(15, "class", "btn btn-info");
         builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCreateClicked));
@@ -62,6 +74,7 @@ public class SelectLocalFolder : ComponentBase
         builder.AddAttribute(17, "disabled", selected == null);
         builder.AddContent(18, L["Create"].Value);
         builder.CloseElement();
+        }
         builder.AddMarkupContent(19, "\r\n        ");
         builder.OpenElement(20, "button");
         builder.AddAttribute(21, "class", "btn btn-primary");
@@ -69,9 +82,25 @@ public class SelectLocalFolder : ComponentBase
         builder.AddAttribute(23, "disabled", selected == null);
         builder.AddContent(24, L["Select"].Value);
         builder.CloseElement();
+        if (selected != null)
+        {
+            builder.OpenElement(25, "span");
+            builder.AddAttribute(26, "style", "margin-left:10px");
+            builder.AddContent(27, string.IsNullOrEmpty(NoChildName) || selected.FullPath.EndsWith(':') ? selected.FullPath : Path.Combine(selected.FullPath, NoChildName));
+            builder.CloseElement();
+        }
         builder.CloseElement();
 
         builder.CloseElement();
+    }
+
+    protected override void OnInitialized()
+    {
+        if (LoadUnavailableDriveLetters && Root.FileManager != null)
+        {
+            var volumes = Root.FileManager.GetVolumes(false);
+            Root.LoadChildren().AddRange(Root.FileManager.GetVolumes(true).Except(volumes).Select(v => new LocalFolderTreeItem(Root.FileManager, v) { Children = new List<LocalFolderTreeItem>() }));
+        }
     }
 
     private void SelectedTreeItemChanged(LocalFolderTreeItem node)

@@ -67,6 +67,7 @@ namespace SharedRazorComponents.Pages
                 builder.AddAttribute(11, "ondragleave", EventCallback.Factory.Create<DragEventArgs>(this, args => FileBrowser.OnDragLeave(args, item)));
                 builder.AddAttribute(12, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, args => FileBrowser.HandleDragStart(args, item)));
                 builder.AddAttribute(13, "style", "width:150px;height:50px;position:relative;text-align:left; border: thin; margin-left: 10px; margin-top: 5px; ");
+                builder.AddAttribute(72, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, args => OnTileClicked(args, item)));
 
                 builder.OpenElement(14, "div");
                 builder.AddAttribute(15, "style", FileBrowser.GetThumbFolderStyle(item));
@@ -144,6 +145,7 @@ namespace SharedRazorComponents.Pages
                 builder.AddAttribute(43, "style", "display:inline-block; position:relative;text-align:left; border:thin; border-color: rgba(0, 0, 0, 0.125); border-style:solid; margin-left: 10px; margin-top: 0px; overflow:hidden");
                 builder.AddAttribute(44, "draggable", "true");
                 builder.AddAttribute(45, "ondragstart", EventCallback.Factory.Create<DragEventArgs>(this, args => FileBrowser.HandleDragStart(args, item)));
+                builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, args => OnTileClicked(args, item)));
 
                 builder.OpenElement(46, "div");
                 builder.AddAttribute(47, "style", FileBrowser.GetThumbFileStyle(item));
@@ -202,6 +204,18 @@ namespace SharedRazorComponents.Pages
 
             // Closes the outer row div opened at the start of the method.
             builder.CloseElement();
+        }
+
+        /// <summary>
+        /// As in the detail view: a Ctrl- or Shift-click changes the selection, a plain click goes
+        /// to OnFileClicked.
+        /// </summary>
+        private async Task OnTileClicked(MouseEventArgs args, SelectableItemBase item)
+        {
+            if (args.CtrlKey || args.ShiftKey)
+                await FileBrowser.FileNameSelected(args.CtrlKey, args.ShiftKey, item, true);
+            else
+                await FileBrowser.OnFileClicked(item);
         }
     }
 }

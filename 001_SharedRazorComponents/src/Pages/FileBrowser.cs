@@ -405,8 +405,8 @@ namespace SharedRazorComponents.Pages
                 return;
             searching = false;
             SetSubFiles(files ?? new List<SelectableItemBase>());
-            foreach (var item in orderedSubFiles.Where(x => selectedPaths.Contains(x.FullPathName)))
-                item.IsSelected = true;
+            foreach (var item in orderedSubFiles)
+                item.IsSelected = selectedPaths.Contains(item.FullPathName);
             lastSelected = lastPath == null ? null : orderedSubFiles.FirstOrDefault(x => x.FullPathName == lastPath);
             if (fileTree?.GetSelected()?.Item == currentDir)
                 await fileTree.RefreshSelectedChildren();
@@ -584,7 +584,7 @@ namespace SharedRazorComponents.Pages
             "display:flex; align-items:center; width:100%; height:100%; border-radius:4px; background-color:#f8f9fa;" + Highlight(item);
 
         public string GetThumbFolderItemStyle(SelectableItemBase item) =>
-            "flex:1; margin-left:8px; margin-right:5px; overflow:hidden; text-overflow:ellipsis; white-space:nowrap;";
+            "flex:1; margin-left:8px; margin-right:5px; overflow:hidden; text-overflow:ellipsis; white-space:nowrap; background:transparent;";
 
         public string GetThumbFileStyle(SelectableItemBase item) =>
             $"height:{ThumbHeight}px; min-width:{ThumbHeight / 2}px; display:flex; justify-content:center;" + Highlight(item);

@@ -1,0 +1,22 @@
+// The stand-in servers' app (see StandInServers.csproj): `dotnet run` serves every stood-in
+// service on the Urls setting.
+await StandInServers.StandIns.Build(args).RunAsync();
+
+namespace StandInServers
+{
+    public static class StandIns
+    {
+        /// <summary>
+        /// The app with every stood-in service mapped, not started; a test may build it with
+        /// --urls http://127.0.0.1:0 and --DataFolder of its own.
+        /// </summary>
+        public static WebApplication Build(string[] args)
+        {
+            var app = WebApplication.CreateBuilder(args).Build();
+            var dataFolder = Path.GetFullPath(app.Configuration["DataFolder"] ?? "data");
+            Directory.CreateDirectory(dataFolder);
+            AccountService.Map(app, dataFolder);
+            return app;
+        }
+    }
+}

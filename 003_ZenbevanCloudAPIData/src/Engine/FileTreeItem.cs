@@ -505,8 +505,10 @@ namespace Zenbevan.CloudAPI
 
         public override long Seek(long offset, SeekOrigin origin)
         {
-            position = origin == SeekOrigin.Begin ? offset : origin == SeekOrigin.Current ? position + offset : Length + offset;
-            return position;
+            var target = origin == SeekOrigin.Begin ? offset : origin == SeekOrigin.Current ? position + offset : Length + offset;
+            if (target < 0)
+                throw new IOException("Seek before the start of " + item.FullPathDisplayName);
+            return position = target;
         }
 
         public override void SetLength(long value)

@@ -10,7 +10,7 @@ namespace Tests.Engine
         public string Folder;
         public TaskCompletionSource UploadGate;
         public bool FailUploads;
-        public int Uploads;
+        public int Running, MaxRunning;
 
         public override string Name => "TestCloud";
 
@@ -71,16 +71,25 @@ namespace Tests.Engine
 
         protected override async Task<CloudFile> Upload(CloudDirectory folder, string fileName, TransferTask task, CancellationToken token)
         {
-            if (UploadGate != null)
-                await UploadGate.Task.WaitAsync(token);
-            if (FailUploads)
-                throw new IOException("upload refused");
-            var path = Path.Combine(PathOf(folder), fileName);
-            using (var source = task.OpenSourceStream())
-            using (var target = File.Create(path))
-                await source.CopyToAsync(target, token);
-            Interlocked.Increment(ref Uploads);
-            return new CloudFile(this, "id", fileName, new FileInfo(path).Length);
+            lock (this)
+                MaxRunning = Math.Max(MaxRunning, ++Running);
+            try
+            {
+                if (UploadGate != null)
+                    await UploadGate.Task.WaitAsync(token);
+                if (FailUploads)
+                    throw new IOException("upload refused");
+                var path = Path.Combine(PathOf(folder), fileName);
+                using (var source = task.OpenSourceStream())
+                using (var target = File.Create(path))
+                    await source.CopyToAsync(target, token);
+                return new CloudFile(this, "id", fileName, new FileInfo(path).Length);
+            }
+            finally
+            {
+                lock (this)
+                    Running--;
+            }
         }
 
         public override Task<DiskSpaceInfo> GetSpaceInfo(CancellationToken token = default)

@@ -1,0 +1,128 @@
+using Xunit;
+using Zenbevan.CloudAPI;
+using Zenbevan.CloudAPI.Data;
+
+namespace Tests.Engine
+{
+    /// <summary>
+    /// The cloud side and the upload queue, through a test provider over a disk folder.
+    /// </summary>
+    public class CloudTests : EngineTest
+    {
+        string CloudDir => Path.Combine(Dir, "cloud");
+        UploadTaskList Queue => List.UploadTaskList;
+
+        async Task<FolderCloud> Login()
+        {
+            Directory.CreateDirectory(CloudDir);
+            var api = await List.CreateCloudAPI<FolderCloud>();
+            Assert.Null(await Root.FindFileByPath("/TestCloud-u1"));
+            await api.Login(CloudDir, "u1");
+            return api;
+        }
+
+        static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++)
+                await Task.Delay(20);
+            Assert.True(condition());
+        }
+
+        int CountOf(TransferStatus status) => Queue.GetTasks("").Count(x => x.Value.Status == status);
+
+        [Fact]
+        public async Task CloudJoinsWritesUploadsReadsAndComesBack()
+        {
+            var api = await Login();
+            Assert.Same(api, await List.FindCloudAPI("TestCloud", "u1"));
+            var root = await Root.FindFileByPath("/TestCloud-u1");
+            Assert.Same(api.RootDirectory, root);
+            Assert.Equal("/TestCloud-u1", CloudAPI.GetCloudAPIInfo(api).RootFolderPath);
+            Assert.Equal(60, (await root.GetSpaceInfo()).free_size);
+
+            var folder = await root.CreateFolder("music");
+            Assert.True(Directory.Exists(Path.Combine(CloudDir, "music")));
+            api.httpDownloadParameters.ThreadReadLengthInKB = 4;
+            var data = Enumerable.Range(0, 10000).Select(i => (byte)(i % 251)).ToArray();
+            var file = await WriteFile("/TestCloud-u1/music", "song.bin", data);
+            Assert.Equal(data, await ReadAll(file));
+            await Until(() => CountOf(TransferStatus.Finish) == 1);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(CloudDir, "music", "song.bin")));
+            Assert.Equal(data.Length, Queue.GetTasks("").Single().Value.TransferedBytes);
+            Assert.Empty(Directory.GetFiles(Path.Combine(Dir, "work", "Temp")));
+
+            Assert.Same(file, (await folder.GetSubFiles(default, true)).Single());
+            Assert.Equal(data, await ReadAll(file));
+            Assert.Equal(0, CloudFSStatusService.GetOpenFileCount());
+            Assert.True(await file.Rename("s.bin"));
+            Assert.True(await file.MoveTo(root, true));
+            Assert.True(File.Exists(Path.Combine(CloudDir, "s.bin")));
+
+            await Restart();
+            var again = await List.FindCloudAPI("TestCloud", "u1");
+            Assert.NotSame(api, again);
+            Assert.Equal(data, await ReadAll(await Root.FindFileByPath("/TestCloud-u1/s.bin")));
+            Assert.True(await List.RemoveCloudAPI("TestCloud", "u1"));
+            Assert.Null(await Root.FindFileByPath("/TestCloud-u1"));
+            await Restart();
+            Assert.Null(await List.FindCloudAPI("TestCloud", "u1"));
+        }
+
+        [Fact]
+        public async Task QueueKeepsItsLimitPausesResumesCancelsAndClears()
+        {
+            var api = await Login();
+            api.UploadGate = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            Vars.MaxTransferTasks = 2;
+            foreach (var name in new[] { "a.bin", "b.bin", "c.bin" })
+                await WriteFile("/TestCloud-u1", name, new byte[] { 1, 2, 3 });
+            await Until(() => CountOf(TransferStatus.Transfer) == 2);
+            Assert.Equal(1, CountOf(TransferStatus.InQueue));
+            Assert.Equal(3, Queue.CriticalTaskCount);
+            var (total, filtered, page) = Queue.GetTasks(1, 2, "");
+            Assert.Equal((3, 3), (total, filtered));
+            Assert.Equal("/TestCloud-u1/c.bin", page.Single().Value.sourceFile.FullPathDisplayName);
+            Assert.Single(Queue.GetTasks("B.BIN"));
+
+            Queue.PauseAllTasks();
+            Assert.Equal(3, CountOf(TransferStatus.Pause));
+            Queue.ResumeAllTasks();
+            await Until(() => CountOf(TransferStatus.Transfer) == 2 && CountOf(TransferStatus.InQueue) == 1);
+
+            var c = await Root.FindFileByPath("/TestCloud-u1/c.bin");
+            Assert.True(await c.Delete());
+            Assert.Equal(1, CountOf(TransferStatus.Cancel));
+            api.UploadGate.SetResult();
+            await Until(() => CountOf(TransferStatus.Finish) == 2);
+            Assert.Equal(2, api.MaxRunning);
+            Assert.Equal(new[] { "a.bin", "b.bin" }, Directory.GetFiles(CloudDir).Select(Path.GetFileName).Order());
+            Queue.ClearFinishedTasks();
+            Assert.Equal(0, Queue.Count);
+
+            api.UploadGate = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            await WriteFile("/TestCloud-u1", "d.bin", new byte[] { 4 });
+            await Until(() => CountOf(TransferStatus.Transfer) == 1);
+            Queue.CancelAllTasks();
+            Assert.Equal(1, CountOf(TransferStatus.Cancel));
+            Assert.Equal(0, Queue.CriticalTaskCount);
+            Assert.Null(await Root.FindFileByPath("/TestCloud-u1/d.bin"));
+            Assert.Empty(Directory.GetFiles(Path.Combine(Dir, "work", "Temp")));
+        }
+
+        [Fact]
+        public async Task FailedUploadsRetryThenStayFatalUntilCleared()
+        {
+            var api = await Login();
+            api.FailUploads = true;
+            var file = await WriteFile("/TestCloud-u1", "e.bin", new byte[] { 5 });
+            Assert.Equal(1, file.Size);
+            await Until(() => CountOf(TransferStatus.FatalError) == 1);
+            Assert.Equal("upload refused", Queue.GetTasks("").Single().Value.ErrorMessage);
+            Assert.Equal(0, Queue.CriticalTaskCount);
+            Queue.ClearFatalTasks();
+            Assert.Equal(0, Queue.Count);
+            Assert.Null(await Root.FindFileByPath("/TestCloud-u1/e.bin"));
+            Assert.Empty(Directory.GetFiles(Path.Combine(Dir, "work", "Temp")));
+        }
+    }
+}

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Zenbevan.CloudAPI
@@ -32,8 +33,9 @@ namespace Zenbevan.CloudAPI
         /// <summary>
         /// Mounts the archive file into its folder under folderName (null: the file name without its
         /// extension, made unique) and returns the mounted folder; a mounted file gives its folder.
+        /// Cancelling token stops reading the archive's entries.
         /// </summary>
-        internal static async Task<ArchiveFileTree> Mount(FileTreeItem file, string folderName)
+        internal static async Task<ArchiveFileTree> Mount(FileTreeItem file, string folderName, CancellationToken token)
         {
             if (file.MountedFolder is ArchiveFileTree mounted)
                 return mounted;
@@ -51,9 +53,9 @@ namespace Zenbevan.CloudAPI
             try
             {
                 if (iso)
-                    tree.LoadDisc(new CDReader(stream, true));
+                    tree.LoadDisc(new CDReader(stream, true), token);
                 else
-                    tree.LoadZip(new ZipArchive(stream, ZipArchiveMode.Read, true));
+                    tree.LoadZip(new ZipArchive(stream, ZipArchiveMode.Read, true), token);
             }
             catch
             {
@@ -65,11 +67,12 @@ namespace Zenbevan.CloudAPI
             return tree;
         }
 
-        void LoadZip(ZipArchive zip)
+        void LoadZip(ZipArchive zip, CancellationToken token)
         {
             archive = zip;
             foreach (var entry in zip.Entries)
             {
+                token.ThrowIfCancellationRequested();
                 var path = entry.FullName.Replace('\\', '/');
                 bool isDir = path.EndsWith("/");
                 var folder = GetFolder(path.TrimEnd('/'), !isDir);
@@ -78,11 +81,12 @@ namespace Zenbevan.CloudAPI
             }
         }
 
-        void LoadDisc(CDReader disc)
+        void LoadDisc(CDReader disc, CancellationToken token)
         {
             archive = disc;
             void Walk(string dir)
             {
+                token.ThrowIfCancellationRequested();
                 foreach (var sub in disc.GetDirectories(dir))
                 {
                     GetFolder(sub.Replace('\\', '/'), false);

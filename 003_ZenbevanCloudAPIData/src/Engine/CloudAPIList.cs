@@ -245,7 +245,7 @@ namespace Zenbevan.CloudAPI
         {
             return SystemTasks.Run($"Mount {file.FullPathDisplayName}", async task =>
             {
-                FileTreeItem folder = await ArchiveFileTree.Mount(file, folderName);
+                FileTreeItem folder = await ArchiveFileTree.Mount(file, folderName, task.Token);
                 task.Log($"Mounted at {folder.FullPathDisplayName}");
                 return folder;
             });

@@ -54,6 +54,14 @@ namespace Tests.Engine
             Assert.Same(file, (await folder.GetSubFiles(default, true)).Single());
             Assert.Equal(data, await ReadAll(file));
             Assert.Equal(0, CloudFSStatusService.GetOpenFileCount());
+
+            file.OpenFile(FileMode.Open, FileAccess.ReadWrite, -1);
+            Assert.Equal(1, CloudFSStatusService.GetOpenFileCount());
+            Assert.Equal(3, file.WriteFile(new byte[] { 9, 9, 9 }, 5000, 3, -1));
+            file.CloseFile();
+            data[5000] = data[5001] = data[5002] = 9;
+            await Until(() => CountOf(TransferStatus.Finish) == 2);
+            Assert.Equal(data, File.ReadAllBytes(Path.Combine(CloudDir, "music", "song.bin")));
             Assert.True(await file.Rename("s.bin"));
             Assert.True(await file.MoveTo(root, true));
             Assert.True(File.Exists(Path.Combine(CloudDir, "s.bin")));
@@ -66,6 +74,29 @@ namespace Tests.Engine
             Assert.Null(await Root.FindFileByPath("/TestCloud-u1"));
             await Restart();
             Assert.Null(await List.FindCloudAPI("TestCloud", "u1"));
+        }
+
+        [Fact]
+        public async Task SearchHitsShowWhereTheyAreAndOfflineUrlsGoToTheCloud()
+        {
+            var api = await Login();
+            Directory.CreateDirectory(Path.Combine(CloudDir, "sub"));
+            File.WriteAllText(Path.Combine(CloudDir, "sub", "x-song.txt"), "la");
+            var root = (CloudDirectory)api.RootDirectory;
+            var hit = (await root.GetSearchResult("song", default, false)).Single();
+            Assert.True(hit.IsSearchResult);
+            Assert.Equal("/TestCloud-u1/sub/x-song.txt", await hit.GetOriginalPath(default));
+            Assert.Equal("la", System.Text.Encoding.UTF8.GetString(await ReadAll(hit)));
+            File.WriteAllText(Path.Combine(CloudDir, "song2.txt"), "");
+            Assert.Single(await root.GetSearchResult("song", default, false));
+            Assert.Equal(2, (await root.GetSearchResult("song", default, true)).Count);
+
+            var added = await root.AddOfflineFilesToMe("http://a.example/1\r\n\r\n  http://a.example/2 ");
+            Assert.True(added.Success);
+            Assert.Equal(new[] { "http://a.example/1", "http://a.example/2" }, api.OfflineUrls);
+            var refused = await Assert.ThrowsAsync<Exception>(() => root.AddOfflineFilesToMe(new List<string> { "bad" }));
+            Assert.Equal("bad url", refused.Message);
+            Assert.Equal(2, List.SystemTasks.GetAllTasks().Count(x => x.Title == "Offline download to /TestCloud-u1"));
         }
 
         [Fact]

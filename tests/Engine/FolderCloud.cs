@@ -1,4 +1,5 @@
 using Zenbevan.CloudAPI;
+using Zenbevan.CloudAPI.Data;
 
 namespace Tests.Engine
 {
@@ -12,7 +13,10 @@ namespace Tests.Engine
         public bool FailUploads;
         public int Running, MaxRunning;
 
+        public List<string> OfflineUrls;
+
         public override string Name => "TestCloud";
+        public override bool SearchEnabled => true;
 
         public async Task Login(string folder, string user)
         {
@@ -90,6 +94,19 @@ namespace Tests.Engine
                 lock (this)
                     Running--;
             }
+        }
+
+        protected override Task<List<(string folderPath, CloudItem item)>> Search(CloudDirectory folder, string searchFor, CancellationToken token)
+        {
+            var hits = new DirectoryInfo(PathOf(folder)).EnumerateFiles("*" + searchFor + "*", SearchOption.AllDirectories)
+                .Select(f => ("/" + Path.GetRelativePath(Folder, f.DirectoryName).TrimStart('.'), (CloudItem)new CloudFile(this, "id", f.Name, f.Length)));
+            return Task.FromResult(hits.ToList());
+        }
+
+        public override Task<OfflineFileAddResult> AddOfflineFiles(List<string> urls, CloudDirectory dest)
+        {
+            OfflineUrls = urls;
+            return Task.FromResult(new OfflineFileAddResult { Success = !urls.Contains("bad"), ErrMsg = "bad url" });
         }
 
         public override Task<DiskSpaceInfo> GetSpaceInfo(CancellationToken token = default)

@@ -21,6 +21,7 @@ namespace Zenbevan.CloudAPI
     public class CloudAPIList
     {
         static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
+        static readonly object fileLock = new object();
         const string CloudAPIsFile = "cloudapis.json", LocalFoldersFile = "localfolders.json", AccountFile = "account.json";
 
         readonly HttpClient http;
@@ -76,7 +77,8 @@ namespace Zenbevan.CloudAPI
 
         static void Write(string name, object value)
         {
-            File.WriteAllText(FilePath(name), JsonConvert.SerializeObject(value, Formatting.Indented));
+            lock (fileLock)
+                File.WriteAllText(FilePath(name), JsonConvert.SerializeObject(value, Formatting.Indented));
         }
 
         #region clouds
@@ -179,6 +181,7 @@ namespace Zenbevan.CloudAPI
                 lock (apis)
                     notRestored.Add(s);
             }));
+            SaveCloudAPIs();
         }
 
         #endregion

@@ -304,9 +304,13 @@ namespace Zenbevan.CloudAPI
                 var path = Path.Combine(Vars.Settings.GetTempFolder(), Guid.NewGuid().ToString("N") + ".tmp");
                 using (var copy = File.Create(path))
                 {
-                    if (keepContent && size > 0)
-                        using (var remote = new FileTreeItemStream(this, -1, false))
-                            remote.CopyTo(copy);
+                    var remote = new CloudFileReader(this);
+                    var buffer = new byte[1048576];
+                    int read = 0;
+                    for (long pos = 0; keepContent && (read = remote.Read(buffer, pos, buffer.Length).GetAwaiter().GetResult()) > 0; pos += read)
+                        copy.Write(buffer, 0, read);
+                    if (read < 0)
+                        throw new IOException("Download failed");
                 }
                 localLength = keepContent ? size : 0;
                 localPath = path;

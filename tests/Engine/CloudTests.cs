@@ -65,6 +65,11 @@ namespace Tests.Engine
             Assert.True(await file.Rename("s.bin"));
             Assert.True(await file.MoveTo(root, true));
             Assert.True(File.Exists(Path.Combine(CloudDir, "s.bin")));
+            var local = await WriteFile("/Local", "from-disk.txt", new byte[] { 7, 7 });
+            Assert.True(await local.MoveTo(folder, true));
+            Assert.False(File.Exists(Path.Combine(Disk, "from-disk.txt")));
+            await Until(() => CountOf(TransferStatus.Finish) == 3);
+            Assert.True(File.Exists(Path.Combine(CloudDir, "music", "from-disk.txt")));
 
             await Restart();
             var again = await List.FindCloudAPI("TestCloud", "u1");

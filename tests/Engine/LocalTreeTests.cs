@@ -61,6 +61,7 @@ namespace Tests.Engine
             Assert.False(await file.Rename("taken.txt"));
             Assert.False(await folder.MoveTo(await folder.CreateFolder("inner"), true));
             Assert.False(await local.Delete());
+            Assert.False(await local.Rename("other"));
             Assert.True(Directory.Exists(Disk));
             Assert.Null(await Root.FindFileByPath("/Local/missing/c.txt"));
             Assert.Equal(2, File.ReadAllBytes(Path.Combine(Disk, "c.txt"))[0]);

@@ -80,6 +80,8 @@ namespace Zenbevan.CloudAPI
             FileType = FileType.Directory;
         }
 
+        protected override bool ListsChildren => true;
+
         protected override async Task<List<FileTreeItem>> LoadSubFiles(CancellationToken token)
         {
             return (await CloudAPI.ListFolder(this, token)).Cast<FileTreeItem>().ToList();
@@ -104,7 +106,7 @@ namespace Zenbevan.CloudAPI
         /// </summary>
         public override async Task<bool> DeleteFiles(List<FileTreeItem> items, bool recycle)
         {
-            var mine = items.OfType<CloudItem>().Where(x => x.CloudAPI == CloudAPI && x.Id != null).ToList();
+            var mine = items.OfType<CloudItem>().Where(x => x.CloudAPI == CloudAPI && x.Id != null && x is not CloudRootDirectory).ToList();
             bool ok = await base.DeleteFiles(items.Except(mine).ToList(), recycle);
             if (mine.Count == 0)
                 return ok;

@@ -158,13 +158,20 @@ namespace Zenbevan.CloudAPI
         /// </summary>
         protected internal virtual bool KeepOnRefresh => false;
 
+        /// <summary>
+        /// True when LoadSubFiles lists the children from elsewhere (disk, cloud); a child added to
+        /// such a folder before its first listing comes with that listing.
+        /// </summary>
+        protected virtual bool ListsChildren => false;
+
         internal void AddChild(FileTreeItem item)
         {
             lock (this)
             {
                 item.Parent = this;
-                if (subFiles == null)
-                    subFiles = new List<FileTreeItem>();
+                if (subFiles == null && ListsChildren)
+                    return;
+                subFiles ??= new List<FileTreeItem>();
                 if (!subFiles.Contains(item))
                     subFiles.Add(item);
             }
@@ -265,11 +272,17 @@ namespace Zenbevan.CloudAPI
 
         protected virtual Task<FileTreeItem> CreateFileCore(string name, int openContext) => throw new NotSupportedException("Can't create a file here");
 
+        /// <summary>
+        /// The root and what CloudAPIList put under it (local folders, cloud roots) are not renamed,
+        /// moved or deleted through the tree.
+        /// </summary>
+        bool IsFixed => Parent == null || Parent is RootFileTree;
+
         public async Task<bool> Rename(string newName)
         {
             if (newName == DisplayName)
                 return true;
-            if (Parent == null || string.IsNullOrEmpty(newName) || newName.Contains('/') || await Parent.FindSubFileByName(newName) is FileTreeItem other && other != this)
+            if (IsFixed || string.IsNullOrEmpty(newName) || newName.Contains('/') || await Parent.FindSubFileByName(newName) is FileTreeItem other && other != this)
                 return false;
             if (!await RenameCore(newName))
                 return false;
@@ -281,7 +294,7 @@ namespace Zenbevan.CloudAPI
 
         public async Task<bool> Delete()
         {
-            if (!await DeleteCore(true))
+            if (IsFixed || !await DeleteCore(true))
                 return false;
             Removed();
             return true;
@@ -307,7 +320,7 @@ namespace Zenbevan.CloudAPI
             bool ok = true;
             foreach (var item in items)
             {
-                if (item == null || !await item.DeleteCore(recycle))
+                if (item == null || item.IsFixed || !await item.DeleteCore(recycle))
                     ok = false;
                 else
                     item.Removed();
@@ -322,7 +335,7 @@ namespace Zenbevan.CloudAPI
         /// </summary>
         public async Task<bool> MoveTo(FileTreeItem dest, bool overwrite, CancellationToken token = default)
         {
-            if (dest == null || !dest.IsDirectory || Parent == null || Parent is RootFileTree)
+            if (dest == null || !dest.IsDirectory || IsFixed)
                 return false;
             if (dest == Parent)
                 return true;

@@ -55,6 +55,8 @@ namespace Zenbevan.CloudAPI
         public override DateTime AccessTime { get => base.AccessTime; set { Info.LastAccessTime = value; base.AccessTime = value; } }
         public override DateTime WriteTime { get => base.WriteTime; set { Info.LastWriteTime = value; base.WriteTime = value; } }
 
+        protected override bool ListsChildren => true;
+
         protected override Task<List<FileTreeItem>> LoadSubFiles(CancellationToken token)
         {
             var list = new DirectoryInfo(LocalPath).EnumerateFileSystemInfos().Select(x => (FileTreeItem)new LocalFileTreeItem(x, x.Name)).ToList();
@@ -75,8 +77,6 @@ namespace Zenbevan.CloudAPI
 
         protected override Task<bool> RenameCore(string newName)
         {
-            if (rootPath != null)
-                return Task.FromResult(false);
             CloseFile();
             var dest = Path.Combine(Path.GetDirectoryName(LocalPath), newName);
             if (IsDirectory)
@@ -88,8 +88,6 @@ namespace Zenbevan.CloudAPI
 
         protected override Task<bool> DeleteCore(bool recycle)
         {
-            if (rootPath != null)
-                return Task.FromResult(false);
             CloseFile();
             if (IsDirectory)
                 Directory.Delete(LocalPath, true);
@@ -98,7 +96,7 @@ namespace Zenbevan.CloudAPI
             return Task.FromResult(true);
         }
 
-        protected override bool CanMoveInPlace(FileTreeItem dest) => dest is LocalFileTreeItem && rootPath == null;
+        protected override bool CanMoveInPlace(FileTreeItem dest) => dest is LocalFileTreeItem;
 
         protected override Task<bool> MoveCore(FileTreeItem dest, CancellationToken token)
         {

@@ -123,7 +123,7 @@ namespace Tests.Engine
             Queue.PauseAllTasks();
             Assert.Equal(3, CountOf(TransferStatus.Pause));
             Queue.ResumeAllTasks();
-            await Until(() => CountOf(TransferStatus.Transfer) == 2 && CountOf(TransferStatus.InQueue) == 1);
+            await Until(() => api.Running == 2 && CountOf(TransferStatus.InQueue) == 1);
 
             var c = await Root.FindFileByPath("/TestCloud-u1/c.bin");
             Assert.True(await c.Delete());

@@ -244,14 +244,14 @@ namespace Zenbevan.CloudAPI
 
         public override async Task<int> ReadFileAsync(byte[] buffer, long offset, int count, int context)
         {
-            string local;
             CloudFileReader r;
             lock (this)
             {
-                local = localPath;
-                r = reader ??= local == null ? new CloudFileReader(this) : null;
+                if (localPath != null)
+                    return LocalFileTreeItem.ReadAt(localPath, buffer, offset, count);
+                r = reader ??= new CloudFileReader(this);
             }
-            return local == null ? await r.Read(buffer, offset, count) : LocalFileTreeItem.ReadAt(local, buffer, offset, count);
+            return await r.Read(buffer, offset, count);
         }
 
         public override int WriteFile(byte[] buffer, long offset, int count, int context)
@@ -304,15 +304,21 @@ namespace Zenbevan.CloudAPI
             if (localPath == null)
             {
                 var path = Path.Combine(Vars.Settings.GetTempFolder(), Guid.NewGuid().ToString("N") + ".tmp");
-                using (var copy = File.Create(path))
+                try
                 {
-                    var remote = new CloudFileReader(this);
+                    using var copy = File.Create(path);
+                    var remote = keepContent ? new CloudFileReader(this) : null;
                     var buffer = new byte[1048576];
                     int read = 0;
-                    for (long pos = 0; keepContent && (read = remote.Read(buffer, pos, buffer.Length).GetAwaiter().GetResult()) > 0; pos += read)
+                    for (long pos = 0; remote != null && (read = remote.Read(buffer, pos, buffer.Length).GetAwaiter().GetResult()) > 0; pos += read)
                         copy.Write(buffer, 0, read);
                     if (read < 0)
                         throw new IOException("Download failed");
+                }
+                catch
+                {
+                    File.Delete(path);
+                    throw;
                 }
                 localLength = keepContent ? size : 0;
                 localPath = path;

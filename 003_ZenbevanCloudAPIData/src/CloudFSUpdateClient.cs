@@ -31,8 +31,8 @@ namespace Zenbevan.CloudAPI.Data
     public class CloudFSUpdateClient
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
-        private static string[] DownloadServers = new string[] { "http://d2.updates.example", "http://d3.updates.example" };
-        private static string BaseURL = "http://api.updates.example:9902/api/Versions/";
+        public static string[] DownloadServers = new string[] { "http://d2.updates.example", "http://d3.updates.example" };
+        public static string BaseURL = "http://api.updates.example:9902/api/Versions/";
         private static string ApiKey = "YOUR_API_KEY";
         public string AppID;
         public string SubAPPID;

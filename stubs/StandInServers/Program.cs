@@ -16,6 +16,7 @@ namespace StandInServers
             var dataFolder = Path.GetFullPath(app.Configuration["DataFolder"] ?? "data");
             Directory.CreateDirectory(dataFolder);
             AccountService.Map(app, dataFolder);
+            UpdateServer.Map(app, Path.Combine(dataFolder, "updates"));
             return app;
         }
     }

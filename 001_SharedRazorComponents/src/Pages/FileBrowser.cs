@@ -28,6 +28,11 @@ namespace SharedRazorComponents.Pages
         [Parameter] public ShareInfoManagerBase SharedInfoManager { get; set; }
         [Parameter] public MountDataBase MountDataManager { get; set; }
         [Parameter] public LocalFileManagerBase LocalFileManager { get; set; }
+        /// <summary>
+        /// The escaped path by which the server's file endpoint finds an item; by default its
+        /// FullPathName, for a host whose items' paths are relative to some root.
+        /// </summary>
+        [Parameter] public Func<SelectableItemBase, string> FilePath { get; set; } = item => Uri.EscapeDataString(item.FullPathName);
 
         [CascadingParameter] public IModalService modal { get; set; }
         [Inject] BrowserService browserService { get; set; }
@@ -563,12 +568,12 @@ namespace SharedRazorComponents.Pages
         /// <summary>
         /// The server's file endpoint, /static/{scheme}/{host}/{preview}/{path}: the page's scheme
         /// and host (with port), True to show the file in the page or False to download it, and
-        /// the path from the root as one escaped segment.
+        /// the path that FilePath gives as one escaped segment.
         /// </summary>
         private string StaticURL(SelectableItemBase item, bool preview)
         {
             var page = new Uri(navman.BaseUri);
-            return $"{navman.BaseUri}static/{page.Scheme}/{page.Authority}/{preview}/{Uri.EscapeDataString(item.FullPathName)}";
+            return $"{navman.BaseUri}static/{page.Scheme}/{page.Authority}/{preview}/{FilePath(item)}";
         }
 
         private static string Highlight(SelectableItemBase item)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Zenbevan.CloudAPI;
+using Zenbevan.CloudAPI.Data;
 
 namespace CloudDriveService
 {
@@ -29,7 +30,7 @@ namespace CloudDriveService
         static string updateFileDir = Path.Combine(Vars.WorkingDirectory, "UpdateFiles");
 
         public UpdateClient(string subappid, string channel, string clientstr, IConfiguration config)
-            : base("CloudDriveService", subappid, channel, clientstr,
+            : base("CloudDriveService", subappid, Enum.Parse<UpdateChannel>(channel, true), clientstr,
                   new Version(FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion)
                   , updateFileDir, checkUpdateInteval)
         {

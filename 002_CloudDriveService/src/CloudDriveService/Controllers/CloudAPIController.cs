@@ -175,7 +175,6 @@ namespace CloudDriveService.Controllers
 
 
         [HttpGet("[action]")]
-        [HttpGet("[action]")]
         public async Task<ActionResult<CloudAPIInfo>> LoginCloudWithQRCode([FromQuery]string CloudName)
         {
             string err = "Login failed";

@@ -4,7 +4,7 @@ using PlaylistsNET.Models;
 using SharedRazorComponents;
 using System.Text.Json;
 using Zenbevan.CloudAPI;
-using static CloudDriveService.ServerData;
+using CloudDriveService.ServerData;
 
 namespace CloudDriveService.Data
 {    

@@ -1,5 +1,4 @@
 using SharedRazorComponents.Data;
-using Zenbevan.CloudAPI.Manager;
 
 using MountInfo2 = Zenbevan.CloudAPI.Data.MountInfo;
 
@@ -61,6 +60,37 @@ namespace CloudDriveService.ServerData
             return result;
         }
 
+        /// <summary>
+        /// The single-mount API that Login uses, over the first kept mount point.
+        /// </summary>
+        public override Task<MountResult> GetMountResult()
+        {
+            var first = GetMountInfos().OrderBy(x => x.Key).Select(x => x.Value).FirstOrDefault() ?? new MountInfo();
+            return Task.FromResult(new MountResult() { IsMounted = first.IsMounted, MountInfo = first });
+        }
+
+        public override void SetMountInfo(MountInfo mountInfo)
+        {
+            var infos = GetMountInfos();
+            if (infos.Count > 0)
+                _ = UpdateMountInfo(infos.Keys.Min(), mountInfo, false);
+        }
+
+        public override Task<List<char>> GetAvailableDriveLetters() => Task.FromResult(GetAvailableDriveLetters(true));
+
+        public override async Task StartMount()
+        {
+            foreach (var mi in GetMountInfos().Values)
+                await Mount(mi);
+        }
+
+        public override Task StopMount()
+        {
+            foreach (var mi in GetMountInfos().Values)
+                UnMount(mi);
+            return Task.CompletedTask;
+        }
+
         public override bool HasDriveLetters() => Program.IsWindows;
         public override async Task<bool> Mount(MountInfo mountInfo)
         {
@@ -94,7 +124,7 @@ namespace CloudDriveService.ServerData
             {
                 Name = info.Name,
                 AutoMount = info.AutoMount,
-                DriveType = info.DriveType,
+                DriveType = (Zenbevan.CloudAPI.Data.MountDriveType)info.DriveType,
                 IsMounted = info.IsMounted,
                 MountFailedReason = info.MountFailedReason,
                 MountPoint = info.MountPoint,
@@ -112,7 +142,7 @@ namespace CloudDriveService.ServerData
             {
                 Name = info.Name,
                 AutoMount = info.AutoMount,
-                DriveType = info.DriveType,
+                DriveType = (MountDriveType)info.DriveType,
                 IsMounted = info.IsMounted,
                 MountFailedReason = info.MountFailedReason,
                 MountPoint = info.MountPoint,

@@ -16,6 +16,8 @@ using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using Microsoft.AspNetCore.Authorization;
+using SpaceInfo = CloudDriveSrv.Protos.SpaceInfo;
+using FileDetailProperties = CloudDriveSrv.Protos.FileDetailProperties;
 
 namespace CloudDriveService.Services
 {
@@ -772,7 +774,7 @@ namespace CloudDriveService.Services
                 CreateTime = ConvertToTimeStamp(sf.CreateTime),
                 AccessTime = ConvertToTimeStamp(sf.AccessTime),
                 WriteTime = ConvertToTimeStamp(sf.WriteTime),
-                FileType = (int)sf.FileType,
+                FileType = (CloudDriveFile.Types.FileType)(int)sf.FileType,
                 ThumbnailUrl = sf.ThumbnailURL ?? "",
                 PreviewUrl = sf.CanDirectAccessThumbnailURL ? sf.PreviewURL ?? "" : 
                     (MimeTypeMap.ImageExtensions.Contains(fileExt) ? $"{httpContext.Request.Scheme}://{context.Host}/redirectthumbnail/Preview/{Uri.EscapeDataString(sf.FullPathDisplayName)}" : ""),

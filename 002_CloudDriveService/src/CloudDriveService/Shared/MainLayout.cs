@@ -1,4 +1,3 @@
-using CloudAPI;
 using CloudDriveService.ServerData;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

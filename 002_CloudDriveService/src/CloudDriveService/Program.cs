@@ -81,6 +81,9 @@ namespace CloudDriveService
 
             NLog.LogManager.Setup().LoadConfiguration(c => c.ForLogger().FilterMinLevel(NLog.LogLevel.Info).WriteToConsole());
             var workingDirectory = Path.Combine(builder.Environment.ContentRootPath, config["WorkingDirectory"] ?? "data");
+            Vars.EmbedHTTPServerPort = GlobalVars.httpPort;
+            foreach (var server in config.GetSection("CloudServers").GetChildren())
+                Vars.CloudServerURLs[server.Key] = server.Value;
             await CloudAPIList.Start(workingDirectory, config["CloudFSService:URL"]);
             CloudDriveManager.Start();
             CloudFSUpdateClient.BaseURL = config["Update:BaseURL"];

@@ -19,6 +19,11 @@ namespace Zenbevan.CloudAPI
         /// </summary>
         public static int EmbedHTTPServerPort { get; set; }
         /// <summary>
+        /// Address of each cloud's server, by provider class name (the host's CloudServers
+        /// configuration section).
+        /// </summary>
+        public static Dictionary<string, string> CloudServerURLs { get; } = new Dictionary<string, string>();
+        /// <summary>
         /// Archive and disc image extensions MountArchiveToCurrent takes, matched in any case.
         /// </summary>
         public static HashSet<string> CompressedFileExts { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { ".zip" };

@@ -54,8 +54,9 @@ namespace CloudDriveService.ServerData
         public override Task RestartService()
         {
             var processPath = Environment.ProcessPath;
-            // The first argument is the app's own dll when dotnet runs it, the executable otherwise.
-            var args = Environment.GetCommandLineArgs().Skip(Path.GetFileNameWithoutExtension(processPath) == "dotnet" ? 0 : 1);
+            var args = Environment.GetCommandLineArgs().Skip(1).ToList();
+            if (Path.GetFileNameWithoutExtension(processPath) == "dotnet")
+                args.Insert(0, typeof(Program).Assembly.Location);
             Program.Lifetime.ApplicationStopped.Register(() => Process.Start(processPath, args));
             Program.Lifetime.StopApplication();
             return Task.CompletedTask;

@@ -141,12 +141,34 @@ namespace Zenbevan.CloudAPI.Data
         public string errtype { get; set; } = "";
     }
 
+    /// <summary>
+    /// A file or folder in a listing or a search result; ids are the server's, the root folder is "0".
+    /// </summary>
     public class Cloud115FileListInfo
     {
+        public string file_id { get; set; } = "";
+        public string file_name { get; set; } = "";
+        public long file_size { get; set; }
+        public bool is_dir { get; set; }
+        [JsonConverter(typeof(Newtonsoft.Json.Converters.UnixDateTimeConverter))]
+        public DateTime create_time { get; set; }
+        [JsonConverter(typeof(Newtonsoft.Json.Converters.UnixDateTimeConverter))]
+        public DateTime update_time { get; set; }
+        /// <summary>
+        /// The path of the item's folder from the root ("/a/b").
+        /// </summary>
+        public string folder_path { get; set; } = "/";
     }
 
+    /// <summary>
+    /// An offline task the add call made: its id (as info_hash in the task list), the file name it
+    /// will have and its URL.
+    /// </summary>
     public class Cloud115AddOfflineResponseTask
     {
+        public string info_hash { get; set; } = "";
+        public string name { get; set; } = "";
+        public string url { get; set; } = "";
     }
 
     public class Cloud115AddOfflineResponse

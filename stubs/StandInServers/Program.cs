@@ -17,6 +17,7 @@ namespace StandInServers
             Directory.CreateDirectory(dataFolder);
             AccountService.Map(app, dataFolder);
             UpdateServer.Map(app, Path.Combine(dataFolder, "updates"));
+            Cloud115Server.Map(app, Path.Combine(dataFolder, "cloud115"));
             return app;
         }
     }

@@ -30,8 +30,13 @@ namespace CloudDriveService.ServerData
             await api.Login();
         }
 
-        public override Task<bool> Login115EditThisCookie(string cookies, CancellationToken token = default) => throw new NotSupportedException();
-        public override Task Login115QR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
+        public override async Task<bool> Login115EditThisCookie(string cookies, CancellationToken token = default)
+        {
+            var api = await APIList.CreateCloudAPI<Cloud115>();
+            return await api.Login115EditThisCookie(cookies);
+        }
+
+        public override Task Login115QR(QRCodeLogin loginwindow, CancellationToken token) => LoginQR<Cloud115>(loginwindow, token);
         public override Task Login189QR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
         public override Task LoginAliyunDriveQR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
         public override Task<bool> LoginWocloud(string username, string password, CancellationToken token) => throw new NotSupportedException();

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using StandInServers;
+using Tests.Api;
 using Tests.Engine;
 using Xunit;
 using Zenbevan.CloudAPI;
@@ -166,6 +167,24 @@ namespace Tests.Providers
             await api.ClearOfflineFiles(list.OfflineFiles.Select(x => x.id).ToList());
             Assert.Equal(0, (await api.GetOfflineFileList(0)).TotalFiles);
             Assert.True(File.Exists(Path.Combine(Store, "files", "dl", "song.bin")));
+        }
+
+        [Fact]
+        public async Task RestQRLoginWaitsForTheScanOfTheCodeInTheLog()
+        {
+            await using var service = new ServiceFactory(Path.Combine(Dir, "service"), ServerUrl);
+            var client = await service.LoggedInClient("carl", "pw");
+            var qr = new TaskCompletionSource<string>();
+            NLog.LogManager.Configuration.AddRuleForAllLevels(new NLog.Targets.MethodCallTarget("qr", (e, _) =>
+            {
+                if (e.FormattedMessage.StartsWith("115 login QR code: "))
+                    qr.TrySetResult(e.FormattedMessage.Substring(19));
+            }));
+            NLog.LogManager.ReconfigExistingLoggers();
+            var login = client.GetStringAsync("api/CloudAPI/LoginCloudWithQRCode?CloudName=Cloud115");
+            (await Phone.PostAsync(await qr.Task.WaitAsync(TimeSpan.FromSeconds(10)) + "&user=dan", null)).EnsureSuccessStatusCode();
+            var info = JsonConvert.DeserializeObject<CloudAPIInfo>(await login);
+            Assert.Equal((true, "dan", "/115-dan"), (info.IsLogin, info.UserName, info.RootFolderPath));
         }
     }
 }

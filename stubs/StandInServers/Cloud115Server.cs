@@ -3,11 +3,11 @@
 // {folder}/{user_id}/files (deleted items in {folder}/{user_id}/recycle). Items have numeric ids
 // (the root folder is 0) that stay the same across rename and move. Answers use the shapes of
 // 003's Cloud115* classes.
-// Logins: GET qr/token issues a QR code whose content is the scan URL; the tester POSTs to it with
-// &user=NAME as the phone would, which confirms the login (an unknown NAME is registered);
-// unscanned codes expire after Cloud115:QRCodeSeconds (default 300). POST cookie?user=NAME
-// registers NAME if new and answers a new cookie as an EditThisCookie export, for a cookie login
-// by hand. Every other call needs an issued cookie (UID, CID, SEID).
+// Logins: GET qr/token issues a QR code whose content is the scan URL (also logged); the tester
+// POSTs to it with &user=NAME as the phone would, which confirms the login (an unknown NAME is
+// registered); unscanned codes expire after Cloud115:QRCodeSeconds (default 300).
+// POST cookie?user=NAME registers NAME if new and answers a new cookie as an EditThisCookie
+// export, for a cookie login by hand. Every other call needs an issued cookie (UID, CID, SEID).
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -151,6 +151,7 @@ namespace StandInServers
                 var (uid, sign) = (Hex(16), Hex(16));
                 codes[uid] = new QRCode { Sign = sign, Expires = DateTime.UtcNow.AddSeconds(qrSeconds) };
                 var qrcode = $"{request.Scheme}://{request.Host}/cloud115/qr/scan?uid={uid}";
+                app.Logger.LogInformation("115 QR code: {qrcode}", qrcode);
                 return Json(new { state = 1, code = 0, message = "", data = new { uid, time = Unix(DateTime.Now), sign, qrcode } });
             });
 

@@ -132,7 +132,7 @@ namespace Zenbevan.CloudAPI
                     Cloud115QRScanData scan;
                     string state = null;
                     // 0 waiting, 1 scanned; 2 confirmed; below 0 expired or refused.
-                    while ((scan = (await Call<Cloud115QRScanResult>(HttpMethod.Get, "qr/status?" + query)).data) != null)
+                    while ((scan = (await Call<Cloud115QRScanResult>(HttpMethod.Get, "qr/status?" + query))?.data) != null)
                     {
                         if (scan.msg != state)
                             await QRCodeshower.ChangeState(state = scan.msg);

@@ -23,6 +23,7 @@ namespace Zenbevan.CloudAPI.Data
     //登录
     public class CloudAliyunDriveResultContent<T>
     {
+        public T data { get; set; }
     }
 
     public class CloudAliyunDriveResult<T>
@@ -253,6 +254,11 @@ namespace Zenbevan.CloudAPI.Data
     }
     public class CloudAliyunFileRequest
     {
+        public CloudAliyunFileRequestBody body { get; set; }
+        public CloudAliyunFileRequestHeaders headers { get; set; }
+        public string id { get; set; }
+        public string method { get; set; }
+        public string url { get; set; }
     }
     public class CloudAliyunDriveBatchRequest
     {

@@ -33,7 +33,7 @@ namespace CloudDriveService.ServerData
         public override Task<bool> Login115EditThisCookie(string cookies, CancellationToken token = default) => throw new NotSupportedException();
         public override Task Login115QR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
         public override Task Login189QR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
-        public override Task LoginAliyunDriveQR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
+        public override Task LoginAliyunDriveQR(QRCodeLogin loginwindow, CancellationToken token) => LoginQR<CloudAliyunDrive>(loginwindow, token);
         public override Task<bool> LoginWocloud(string username, string password, CancellationToken token) => throw new NotSupportedException();
         public override Task<bool> LoginCloud189PC(string username, string password, CancellationToken token) => throw new NotSupportedException();
         public override Task<bool> LoginWebDav(string host, string username, string password, CancellationToken token) => throw new NotSupportedException();

@@ -18,6 +18,7 @@ namespace StandInServers
             AccountService.Map(app, dataFolder);
             UpdateServer.Map(app, Path.Combine(dataFolder, "updates"));
             Cloud115Server.Map(app, Path.Combine(dataFolder, "cloud115"));
+            AliyunDriveServer.Map(app, Path.Combine(dataFolder, "aliyundrive"));
             return app;
         }
     }

@@ -36,7 +36,12 @@ namespace CloudDriveService.ServerData
         public override Task LoginAliyunDriveQR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
         public override Task<bool> LoginWocloud(string username, string password, CancellationToken token) => throw new NotSupportedException();
         public override Task<bool> LoginCloud189PC(string username, string password, CancellationToken token) => throw new NotSupportedException();
-        public override Task<bool> LoginWebDav(string host, string username, string password, CancellationToken token) => throw new NotSupportedException();
+
+        public override async Task<bool> LoginWebDav(string host, string username, string password, CancellationToken token)
+        {
+            var api = await APIList.CreateCloudAPI<CloudWebDAV>();
+            return await api.Login(host, username, password, token);
+        }
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ namespace StandInServers
             Directory.CreateDirectory(dataFolder);
             AccountService.Map(app, dataFolder);
             UpdateServer.Map(app, Path.Combine(dataFolder, "updates"));
+            WocloudServer.Map(app, Path.Combine(dataFolder, "wocloud"));
             return app;
         }
     }

@@ -101,7 +101,7 @@ namespace StandInServers
                 return account;
             }
 
-            // The node of id when it is of the kind asked for (the root folder has none).
+            // Whether id is an item of the kind asked for (the root folder, 0, has no node).
             bool Exists(Account a, long id, bool folder) => id == 0 ? folder : a.Nodes.TryGetValue(id, out var n) && n.Folder == folder;
             string PathOf(Account a, long id) => id == 0 ? a.Folder : Path.Combine(PathOf(a, a.Nodes[id].Parent), a.Nodes[id].Name);
             KeyValuePair<long, Node> ChildNamed(Account a, long parent, string name) => a.Nodes.FirstOrDefault(x => x.Value.Parent == parent && x.Value.Name == name);

@@ -19,6 +19,7 @@ namespace StandInServers
             UpdateServer.Map(app, Path.Combine(dataFolder, "updates"));
             Cloud115Server.Map(app, Path.Combine(dataFolder, "cloud115"));
             AliyunDriveServer.Map(app, Path.Combine(dataFolder, "aliyundrive"));
+            WocloudServer.Map(app, Path.Combine(dataFolder, "wocloud"));
             return app;
         }
     }

@@ -694,8 +694,10 @@ namespace SharedRazorComponents.Pages
             }
             else if (args.Key == "Escape")
             {
-                item.EditMode = false;
+                // The view renders again at the first await: the edited element must still be
+                // there to take the name back and lose the focus.
                 await browserService.SetInnerText(element, item.Name);
+                item.EditMode = false;
                 await browserService.UnFocus(element);
                 StateHasChanged();
             }

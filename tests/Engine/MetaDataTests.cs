@@ -8,7 +8,7 @@ namespace Tests.Engine
         /// <summary>
         /// A JPEG holding only an Exif segment with a GPS position (34° 16' 33.354" N, 108° 57' 20.884" E).
         /// </summary>
-        static byte[] JpegWithGps()
+        internal static byte[] JpegWithGps()
         {
             var tiff = new MemoryStream();
             var w = new BinaryWriter(tiff);

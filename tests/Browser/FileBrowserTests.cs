@@ -1,18 +1,21 @@
 using Bunit;
+using CloudDriveService.ServerData;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using SharedRazorComponents;
 using SharedRazorComponents.Data;
 using SharedRazorComponents.Pages;
+using Tests.Engine;
 using Xunit;
 
 namespace Tests.Browser;
 
 /// <summary>
-/// FileBrowser over a small in-memory tree: listing and sort order, selection, totals,
-/// ChangeLocation, drag-and-drop moves and the read-only view of a shared root.
+/// FileBrowser over the engine's local folder "Local" as the service's items: listing and sort
+/// order, selection, totals, ChangeLocation, drag-and-drop moves and the read-only view of a shared
+/// root.
 /// </summary>
-public class FileBrowserTests : IDisposable
+public class FileBrowserTests : EngineTest
 {
     private readonly BunitContext ctx = new();
 
@@ -23,34 +26,44 @@ public class FileBrowserTests : IDisposable
         ctx.JSInterop.Mode = JSRuntimeMode.Loose;
     }
 
-    public void Dispose() => ctx.Dispose();
+    public override Task DisposeAsync()
+    {
+        ctx.Dispose();
+        return base.DisposeAsync();
+    }
 
     private static readonly DateTime T0 = new(2024, 1, 1);
 
     /// <summary>
-    /// / holds folder "z" (with photo.jpg) and files b10.txt (10 B, newest), b2.txt (30 B),
-    /// a.txt (20 B, oldest).
+    /// The local folder holds folder "z" (with photo.jpg) and files b10.txt (10 B, newest), b2.txt
+    /// (30 B), a.txt (20 B, oldest); it is the browser's root.
     /// </summary>
-    private static Item Tree(string share = null)
+    private async Task<SelectableItem> Tree(string share = null)
     {
-        var root = new Item("/", true, share: share);
-        var z = root.Add(new Item("/z", true, time: T0));
-        z.Add(new Item("/z/photo.jpg", false, 5, T0));
-        root.Add(new Item("/b10.txt", false, 10, T0.AddDays(3)));
-        root.Add(new Item("/b2.txt", false, 30, T0.AddDays(2)));
-        root.Add(new Item("/a.txt", false, 20, T0.AddDays(1)));
-        return root;
+        Directory.CreateDirectory(Path.Combine(Disk, "z"));
+        File.WriteAllBytes(Path.Combine(Disk, "z", "photo.jpg"), new byte[5]);
+        foreach (var (name, size, days) in new[] { ("b10.txt", 10, 3), ("b2.txt", 30, 2), ("a.txt", 20, 1) })
+        {
+            File.WriteAllBytes(Path.Combine(Disk, name), new byte[size]);
+            File.SetLastWriteTime(Path.Combine(Disk, name), T0.AddDays(days));
+        }
+        var local = await Root.FindFileByPath("/Local");
+        return new SelectableItem(local, local, share);
     }
 
-    private IRenderedComponent<FileBrowser> Render(Item root) =>
-        ctx.Render<FileBrowser>(p => p.Add(x => x.Root, root));
+    private IRenderedComponent<FileBrowser> Render(SelectableItem root)
+    {
+        var cut = ctx.Render<FileBrowser>(p => p.Add(x => x.Root, root));
+        cut.WaitForState(() => cut.Instance.orderedSubFiles != null);
+        return cut;
+    }
 
     private static string[] Names(FileBrowser b) => b.orderedSubFiles.Select(x => x.Name).ToArray();
 
     [Fact]
-    public void ListsTheRootFoldersFirstInNaturalOrderAndSortsByTheClickedKey()
+    public async Task ListsTheRootFoldersFirstInNaturalOrderAndSortsByTheClickedKey()
     {
-        var cut = Render(Tree());
+        var cut = Render(await Tree());
         var browser = cut.Instance;
         Assert.Equal(new[] { "z", "a.txt", "b2.txt", "b10.txt" }, Names(browser));
         Assert.Contains("b10.txt", cut.Markup);
@@ -71,9 +84,9 @@ public class FileBrowserTests : IDisposable
     }
 
     [Fact]
-    public void ClickCtrlAndShiftSelectAsInAFileManagerAndTheTotalsFollow()
+    public async Task ClickCtrlAndShiftSelectAsInAFileManagerAndTheTotalsFollow()
     {
-        var cut = Render(Tree());
+        var cut = Render(await Tree());
         var browser = cut.Instance;
         string[] Selected() => browser.orderedSubFiles.Where(x => x.IsSelected).Select(x => x.Name).ToArray();
         // z, a.txt, b2.txt, b10.txt; a plain click on a file that is not playable selects it.
@@ -97,7 +110,7 @@ public class FileBrowserTests : IDisposable
     [Fact]
     public async Task ChangeLocationOpensTheFolderAndSelectsTheItemAndAFolderClickOpensIt()
     {
-        var cut = Render(Tree());
+        var cut = Render(await Tree());
         var browser = cut.Instance;
         await cut.InvokeAsync(() => browser.ChangeLocation("/z", "photo.jpg"));
         Assert.Equal("/z", browser.currentDir.FullPathName);
@@ -106,17 +119,16 @@ public class FileBrowserTests : IDisposable
         Assert.Equal(1, browser.TotalSelected);
 
         cut.Find("button .fa-home").ParentElement.Click();
-        Assert.Equal("/", browser.currentDir.FullPathName);
-        cut.Find("[id='ID_z']").Click();
+        cut.WaitForAssertion(() => Assert.Equal("/", browser.currentDir.FullPathName));
+        cut.WaitForElement("[id='ID_z']").Click();
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "photo.jpg" }, Names(browser)));
         Assert.Equal("/z", browser.currentDir.FullPathName);
-        Assert.Equal(new[] { "photo.jpg" }, Names(browser));
     }
 
     [Fact]
     public async Task DroppingTheDraggedSelectionOnAFolderMovesItButNotIntoItself()
     {
-        var root = Tree();
-        var cut = Render(root);
+        var cut = Render(await Tree());
         var browser = cut.Instance;
         var z = browser.orderedSubFiles[0];
         await cut.InvokeAsync(async () =>
@@ -126,7 +138,8 @@ public class FileBrowserTests : IDisposable
             browser.HandleDragStart(new DragEventArgs(), browser.orderedSubFiles[1]);
             await browser.HandleDrop(new DragEventArgs(), z);
         });
-        Assert.Equal(new[] { "/a.txt", "/b2.txt" }, ((Item)z).MovedIn);
+        Assert.Equal(new[] { "a.txt", "b2.txt", "photo.jpg" }, Directory.GetFiles(Path.Combine(Disk, "z")).Select(Path.GetFileName).Order());
+        Assert.Equal(new[] { "z", "b10.txt" }, Names(browser));
         Assert.Equal("event.preventDefault()", browser.DragOver(z));
 
         await cut.InvokeAsync(async () =>
@@ -134,101 +147,18 @@ public class FileBrowserTests : IDisposable
             browser.HandleDragStart(new DragEventArgs(), z);
             await browser.HandleDrop(new DragEventArgs(), z);
         });
-        Assert.Equal(2, ((Item)z).MovedIn.Count);
+        Assert.True(Directory.Exists(Path.Combine(Disk, "z")));
+        Assert.Equal(new[] { "z", "b10.txt" }, Names(browser));
     }
 
     [Fact]
-    public void ASharedRootIsBrowsedReadOnly()
+    public async Task ASharedRootIsBrowsedReadOnly()
     {
-        var cut = Render(Tree(share: "code"));
+        var cut = Render(await Tree(share: "code"));
         Assert.Contains("b10.txt", cut.Markup);
         Assert.Empty(cut.FindAll("button[title='New Folder']"));
         Assert.Empty(cut.FindAll("input[type=file]"));
         Assert.Equal("", cut.Instance.DragOver(cut.Instance.orderedSubFiles[0]));
-        Assert.NotEmpty(Render(Tree()).FindAll("button[title='New Folder']"));
-    }
-
-    /// <summary>
-    /// A file or folder kept in memory; moves into it are recorded by path.
-    /// </summary>
-    private class Item : SelectableItemBase
-    {
-        private readonly string path;
-        private readonly bool dir;
-        private readonly long size;
-        private readonly DateTime time;
-        private readonly string share;
-        private readonly List<Item> children = new();
-        private Item root;
-        public readonly List<string> MovedIn = new();
-
-        public Item(string path, bool dir, long size = 0, DateTime time = default, string share = null)
-        {
-            (this.path, this.dir, this.size, this.time, this.share) = (path, dir, size, time, share);
-            root = this;
-        }
-
-        public Item Add(Item child)
-        {
-            child.root = root;
-            children.Add(child);
-            return child;
-        }
-
-        private IEnumerable<Item> All => children.SelectMany(c => c.All.Prepend(c));
-
-        public override string Name => path == "/" ? "/" : Path.GetFileName(path);
-        public override string FullPathName => path;
-        public override long Size => size;
-        public override DateTime CreateTime => time;
-        public override DateTime WriteTime => time;
-        public override DateTime AccessTime => time;
-        public override bool HasCloudProperties => false;
-        public override CloudProperties DetailProperties => null;
-        public override CloudAPI CloudAPI => null;
-        public override object UserData => null;
-        public override bool CanSearch => false;
-        public override bool CanMount => false;
-        public override bool CanUnmount => false;
-        public override bool CanOfflineDownload => false;
-        public override bool CanPermanentlyDelete => false;
-        public override bool IsDirectory => dir;
-        public override bool CanDirectAccessThumbnailURL => false;
-        public override bool IsCloudRoot => false;
-        public override bool IsRoot => path == "/";
-        public override bool IsCloudDirectory => false;
-        public override bool IsCloudItem => false;
-        public override bool IsSearchResult => false;
-        public override bool IsLocalFolder => false;
-        public override void OnIsSelectedChanged() { }
-        public override string ShareCode => root.share;
-        public override string ThumbnailURL => null;
-        public override string PreviewURL => null;
-        public override string DownloadFileURL => null;
-        public override string PreviewFileURL => null;
-        public override string PlayListURL => null;
-        public override string MpvplayURL => null;
-        public override Task<List<SelectableItemBase>> GetSubFiles(CancellationToken token, bool forceRefresh = false) => Task.FromResult(children.ToList<SelectableItemBase>());
-        public override Task<List<SelectableItemBase>> GetSearchResult(CancellationToken token, string searchfor, bool forceRefresh = false) => throw new NotSupportedException();
-        public override Task<CloudProperties> GetCloudProperties(CancellationToken token) => Task.FromResult<CloudProperties>(null);
-        public override Task<SpaceInfo> GetSpaceInfo(CancellationToken token) => Task.FromResult(new SpaceInfo());
-        public override Task Rename(string newName) => throw new NotSupportedException();
-        public override Task<string> GetOriginalPath(CancellationToken token) => Task.FromResult(path);
-        public override Task<SelectableItemBase> FindFileByPath(string path) => Task.FromResult<SelectableItemBase>(root.All.FirstOrDefault(x => x.path == path));
-        public override Task<SelectableItemBase> CreateFolder(string name) => throw new NotSupportedException();
-        public override Task<SelectableItemBase> UploadFileStream(string fileName, Stream fileStream) => throw new NotSupportedException();
-        public override Task MountFileToCurrent() => throw new NotSupportedException();
-        public override Task UnmountArchive() => throw new NotSupportedException();
-        public override Task Delete() => throw new NotSupportedException();
-        public override Task DeleteChildren(IEnumerable<SelectableItemBase> children, bool recycle) => throw new NotSupportedException();
-        public override Task MoveTo(SelectableItemBase dest, CancellationToken token) => throw new NotSupportedException();
-        public override Task MoveToMe(IEnumerable<SelectableItemBase> items, CancellationToken token)
-        {
-            MovedIn.AddRange(items.Select(x => x.FullPathName));
-            return Task.CompletedTask;
-        }
-        public override Task AddOfflineFilesToMe(IEnumerable<string> urls) => throw new NotSupportedException();
-        public override Task AddOfflineFilesToMe(string urlString) => throw new NotSupportedException();
-        public override Task<Dictionary<string, string>> GetMetaData() => Task.FromResult(new Dictionary<string, string>());
+        Assert.NotEmpty(Render(await Tree()).FindAll("button[title='New Folder']"));
     }
 }

@@ -1,4 +1,5 @@
 using CloudDriveService.Data;
+using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc;
 using SharedRazorComponents;
 using Zenbevan.CloudAPI;
@@ -18,13 +19,25 @@ namespace CloudDriveService.Controllers
 
         private static Task<FileTreeItem> Find(string path)
         {
-            return ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(Uri.UnescapeDataString(path));
+            return ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(path);
+        }
+
+        /// <summary>
+        /// The escaped path as the client sent it (routing decodes all but %2F in the route value,
+        /// so that one would be unescaped twice), unescaped once.
+        /// </summary>
+        private string Unescape(string routePath, int segmentsBefore)
+        {
+            var raw = HttpContext?.Features.Get<IHttpRequestFeature>()?.RawTarget;
+            if (!string.IsNullOrEmpty(raw))
+                routePath = raw.Split('?')[0].Split('/', segmentsBefore + 2)[^1];
+            return Uri.UnescapeDataString(routePath);
         }
 
         [HttpGet("static/{scheme}/{host}/{preview}/{*path}")]
         public async Task<IActionResult> Static(string scheme, string host, bool preview, string path)
         {
-            path = Uri.UnescapeDataString(path);
+            path = Unescape(path, 4);
             var urlPrefix = $"{scheme}://{host}/static/{scheme}/{host}/False";
             FileTreeItem file;
             if (path.EndsWith(StaticPageData.PlayListSurfix))
@@ -53,7 +66,7 @@ namespace CloudDriveService.Controllers
         [HttpGet("redirectthumbnail/Preview/{*path}")]
         public async Task<IActionResult> RedirectThumbnail(string path)
         {
-            var item = await Find(path);
+            var item = await Find(Unescape(path, 2));
             if (item == null || item.IsDirectory)
                 return NotFound();
             if (item.PreviewURL == null)

@@ -62,7 +62,8 @@ namespace CloudDriveService
             builder.Services.AddServerSideBlazor();
             builder.Services.AddServiceExtensions();
             builder.Services.AddLocalization();
-            builder.Services.AddControllers();
+            // The engine's result classes (e.g. CloudFSServiceChangePasswordResult) carry public fields.
+            builder.Services.AddControllers().AddJsonOptions(options => options.JsonSerializerOptions.IncludeFields = true);
             builder.Services.AddGrpc();
             builder.Services.AddScoped<AuthenticationStateProvider, CloudFSAuthenticationStateProvider>();
             builder.Services.AddScoped<CloudDriveSystem>();

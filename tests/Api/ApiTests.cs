@@ -1,0 +1,203 @@
+extern alias service;
+
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using CloudDriveSrv.Protos;
+using Google.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using Grpc.Core;
+using Grpc.Net.Client;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using StandInServers;
+using Xunit;
+using Zenbevan.CloudAPI;
+using ServiceProgram = service::CloudDriveService.Program;
+
+namespace Tests.Api
+{
+    /// <summary>
+    /// The service hosted in-process (Program.Build, so the engine starts from configuration) against
+    /// the account stand-in, with the disk folder "disk" added as local folder "Local" and the
+    /// account ann logged in; Token is a gRPC token for her.
+    /// </summary>
+    public class ApiFixture : IAsyncLifetime
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "apitest-" + Guid.NewGuid().ToString("N"));
+        public string Disk => Path.Combine(Dir, "disk");
+        WebApplication standIns;
+        public WebApplicationFactory<ServiceProgram> Factory;
+        public HttpClient Http;
+        public CloudDriveFileSrv.CloudDriveFileSrvClient Grpc;
+        public Metadata Token;
+
+        public async Task InitializeAsync()
+        {
+            Directory.CreateDirectory(Disk);
+            standIns = StandIns.Build(new[] { "--urls", "http://127.0.0.1:0", "--DataFolder", Path.Combine(Dir, "standin") });
+            await standIns.StartAsync();
+            var standInUrl = standIns.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+            Factory = new WebApplicationFactory<ServiceProgram>().WithWebHostBuilder(b => b
+                .UseSetting("CloudFSService:URL", standInUrl)
+                .UseSetting("Update:BaseURL", standInUrl + "/api/Versions/")
+                .UseSetting("WorkingDirectory", Path.Combine(Dir, "work"))
+                .UseSetting("JWT:Secret", "a-test-secret-of-at-least-32-bytes!")
+                .UseSetting("JWT:ValidIssuer", "test")
+                .UseSetting("JWT:ValidAudience", "test-clients"));
+            Http = Factory.CreateClient();
+            Grpc = new CloudDriveFileSrv.CloudDriveFileSrvClient(GrpcChannel.ForAddress(Factory.Server.BaseAddress, new GrpcChannelOptions { HttpHandler = Factory.Server.CreateHandler() }));
+            Assert.True(await Vars.APIList.AddLocalFolder(Disk, "Local"));
+            Assert.Equal(0, await Vars.APIList.Register("ann@example.org", "pw1", "ann@example.org", ""));
+            Assert.True((await Vars.APIList.Login("ann@example.org", "pw1")).success);
+            Token = new Metadata { { "authorization", "Bearer " + (await Grpc.GetTokenAsync(new GetTokenRequest { UserName = "ann@example.org", Password = "pw1" })).Token } };
+        }
+
+        public async Task DisposeAsync()
+        {
+            await Factory.DisposeAsync();
+            await standIns.DisposeAsync();
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    /// <summary>
+    /// The REST account API and the gRPC file service, end to end with JWT. The engine is static, so
+    /// these run in the engine tests' collection.
+    /// </summary>
+    [Collection("Engine")]
+    public class ApiTests : IClassFixture<ApiFixture>
+    {
+        readonly ApiFixture f;
+        HttpClient Http => f.Http;
+        CloudDriveFileSrv.CloudDriveFileSrvClient Grpc => f.Grpc;
+
+        public ApiTests(ApiFixture fixture)
+        {
+            f = fixture;
+        }
+
+        Task<HttpResponseMessage> Get(string url, string token = null)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/CloudFSService/" + url);
+            if (token != null)
+                request.Headers.Authorization = new("Bearer", token);
+            return Http.SendAsync(request);
+        }
+
+        async Task<JsonElement> Json(string url, string token = null)
+        {
+            var response = await Get(url, token);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            return await response.Content.ReadFromJsonAsync<JsonElement>();
+        }
+
+        [Fact]
+        public async Task TokensAreGivenToTheLoggedInAccountOnlyAndOpenTheApis()
+        {
+            await Vars.APIList.Logout();
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, (await Get("GetToken?username=&password=")).StatusCode);
+            var refused = await Assert.ThrowsAsync<RpcException>(() => Grpc.GetSystemInfoAsync(new Empty()).ResponseAsync);
+            Assert.Equal(StatusCode.Unauthenticated, refused.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Get("ChangePassword?OldPassword=a&NewPassword=b")).StatusCode);
+
+            Assert.Equal(HttpStatusCode.OK, (await Get("Register?Email=bob@example.org&Password=pw1&Description=d")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Get("Register?Email=bob@example.org&Password=pw1")).StatusCode);
+            Assert.False((await Json("Login?UserName=bob@example.org&Password=bad")).GetProperty("isLogin").GetBoolean());
+            Assert.True((await Json("Login?UserName=bob@example.org&Password=pw1")).GetProperty("isLogin").GetBoolean());
+            Assert.Equal("bob@example.org", (await Json("GetLoginStatus")).GetProperty("userName").GetString());
+            Assert.Equal(HttpStatusCode.Forbidden, (await Get("GetToken?username=bob@example.org&password=bad")).StatusCode);
+            var token = (await Json("GetToken?username=bob@example.org&password=pw1")).GetProperty("token").GetString();
+
+            var changed = await Json("ChangePassword?OldPassword=pw1&NewPassword=pw2", token);
+            Assert.True(changed.GetProperty("sucess").GetBoolean());
+            Assert.False((await Grpc.GetTokenAsync(new GetTokenRequest { UserName = "bob@example.org", Password = "pw1" })).Success);
+            var grpcToken = await Grpc.GetTokenAsync(new GetTokenRequest { UserName = "bob@example.org", Password = "pw2" });
+            var auth = new Metadata { { "authorization", "Bearer " + grpcToken.Token } };
+            var info = await Grpc.GetSystemInfoAsync(new Empty(), auth);
+            Assert.Equal((true, "bob@example.org"), (info.IsLogin, info.UserName));
+            var runtime = await Grpc.GetRuntimeInfoAsync(new Empty(), auth);
+            Assert.StartsWith(System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(Vars).Assembly.Location).ProductVersion + " (Build", runtime.CloudAPIVersion);
+
+            Assert.Equal(HttpStatusCode.OK, (await Get("Logout", token)).StatusCode);
+            Assert.False((await Json("GetLoginStatus")).GetProperty("isLogin").GetBoolean());
+            Assert.True((await Vars.APIList.Login("ann@example.org", "pw1")).success);
+        }
+
+        [Fact]
+        public async Task InvalidParametersReachTheCallerAsAnErrorWithTheMessage()
+        {
+            var token = (await Json("GetToken?username=ann@example.org&password=pw1")).GetProperty("token").GetString();
+            foreach (var response in new[] { await Get("Register?Email=&Password=x"), await Get("ChangePassword?OldPassword=pw1", token) })
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+                Assert.Equal("Invalid parameter", await response.Content.ReadAsStringAsync());
+            }
+        }
+
+        async Task<List<int>> ListBatches(string path)
+        {
+            using var call = Grpc.GetSubFiles(new ListSubFileRequest { Path = path, ForceRefresh = true }, f.Token);
+            var sizes = new List<int>();
+            await foreach (var reply in call.ResponseStream.ReadAllAsync())
+                sizes.Add(reply.SubFiles.Count);
+            return sizes;
+        }
+
+        [Fact]
+        public async Task SubFilesComeInBatchesOf1000AndAlwaysEndWithAFinalReply()
+        {
+            var many = Directory.CreateDirectory(Path.Combine(f.Disk, "many")).FullName;
+            for (int i = 0; i < 2000; i++)
+                File.WriteAllText(Path.Combine(many, $"{i}.txt"), "");
+            await ListBatches("/Local");
+            Assert.Equal(new[] { 1000, 1000, 0 }, await ListBatches("/Local/many"));
+            File.WriteAllText(Path.Combine(many, "one-more.txt"), "");
+            Assert.Equal(new[] { 1000, 1000, 1 }, await ListBatches("/Local/many"));
+            Assert.Empty(await ListBatches("/Local/many/0.txt"));
+        }
+
+        [Fact]
+        public async Task AStreamWritesAFileInChunksThatReadsBackByItsDownloadUrl()
+        {
+            var content = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
+            using var call = Grpc.WriteToFileStream(f.Token);
+            for (int pos = 0; pos < content.Length; pos += 4000)
+            {
+                int length = Math.Min(4000, content.Length - pos);
+                await call.RequestStream.WriteAsync(new WriteFileRequest { Path = "/Local/data.bin", CreateFile = pos == 0, StartPos = pos, Length = length, Buffer = ByteString.CopyFrom(content, pos, length), CloseFile = pos + length == content.Length });
+            }
+            await call.RequestStream.CompleteAsync();
+            var result = await call;
+            Assert.True(result.Success, result.ErrorMessage);
+            Assert.Equal(content.Length, result.BytesWritten);
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(f.Disk, "data.bin")));
+            Assert.Equal("http://localhost/static/http/localhost/False/%2FLocal%2Fdata.bin", result.TheFile.DownloadFileUrl);
+            Assert.Equal(content, await Http.GetByteArrayAsync(result.TheFile.DownloadFileUrl));
+        }
+
+        [Fact]
+        public async Task FilesAreMovedAndDeletedOnTheLocalFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(f.Disk, "to"));
+            foreach (var name in new[] { "a.txt", "b.txt" })
+                File.WriteAllText(Path.Combine(f.Disk, name), name);
+            await ListBatches("/Local");
+            var moved = await Grpc.MoveFileAsync(new MoveFileRequest { DestPath = "/Local/to", TheFilePaths = { "/Local/a.txt", "/Local/b.txt" } }, f.Token);
+            Assert.True(moved.Success);
+            Assert.Equal("a.txt", File.ReadAllText(Path.Combine(f.Disk, "to", "a.txt")));
+            Assert.False(File.Exists(Path.Combine(f.Disk, "b.txt")));
+            var notAFolder = await Grpc.MoveFileAsync(new MoveFileRequest { DestPath = "/Local/to/a.txt", TheFilePaths = { "/Local/to/b.txt" } }, f.Token);
+            Assert.Equal((false, "Dest folder not found or not a folder"), (notAFolder.Success, notAFolder.ErrorMessage));
+
+            var deleted = await Grpc.DeleteFilesAsync(new MultiFileRequest { Path = { "/Local/to/a.txt", "/Local/to/b.txt" } }, f.Token);
+            Assert.True(deleted.Success);
+            Assert.Empty(Directory.GetFiles(Path.Combine(f.Disk, "to")));
+            Assert.False((await Grpc.DeleteFilesAsync(new MultiFileRequest(), f.Token)).Success);
+        }
+    }
+}

@@ -29,7 +29,7 @@ namespace StandInServers
         record Credentials(string UserName, string Password, string EMail, string Description);
         record PasswordChange(string OldPassword, string NewPassword);
 
-        static string HashOf(string password, byte[] salt) =>
+        internal static string HashOf(string password, byte[] salt) =>
             Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(password ?? "", salt, 100000, HashAlgorithmName.SHA256, 32));
 
         static void SetPassword(User user, string password)

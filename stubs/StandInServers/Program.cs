@@ -20,6 +20,7 @@ namespace StandInServers
             Cloud115Server.Map(app, Path.Combine(dataFolder, "cloud115"));
             AliyunDriveServer.Map(app, Path.Combine(dataFolder, "aliyundrive"));
             WocloudServer.Map(app, Path.Combine(dataFolder, "wocloud"));
+            Cloud189Server.Map(app, Path.Combine(dataFolder, "cloud189"));
             return app;
         }
     }

@@ -37,14 +37,18 @@ namespace CloudDriveService.ServerData
         }
 
         public override Task Login115QR(QRCodeLogin loginwindow, CancellationToken token) => LoginQR<Cloud115>(loginwindow, token);
-        public override Task Login189QR(QRCodeLogin loginwindow, CancellationToken token) => throw new NotSupportedException();
+        public override Task Login189QR(QRCodeLogin loginwindow, CancellationToken token) => LoginQR<Cloud189>(loginwindow, token);
         public override Task LoginAliyunDriveQR(QRCodeLogin loginwindow, CancellationToken token) => LoginQR<CloudAliyunDrive>(loginwindow, token);
         public override async Task<bool> LoginWocloud(string username, string password, CancellationToken token)
         {
             var api = await APIList.CreateCloudAPI<CloudWocloud>();
             return await api.Login(username, password);
         }
-        public override Task<bool> LoginCloud189PC(string username, string password, CancellationToken token) => throw new NotSupportedException();
+        public override async Task<bool> LoginCloud189PC(string username, string password, CancellationToken token)
+        {
+            var api = await APIList.CreateCloudAPI<Cloud189>();
+            return await api.Login(username, password);
+        }
 
         public override async Task<bool> LoginWebDav(string host, string username, string password, CancellationToken token)
         {

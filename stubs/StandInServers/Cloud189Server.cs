@@ -4,7 +4,8 @@
 // an MD5 check), create folder, rename, move, delete (into the account's recycle folder) and space
 // info. Users come to exist through POST /cloud189/register (user name, password); a QR login is
 // confirmed by POST /cloud189/qr/scan?code=...&user=... as the phone app would (the code is the QR
-// content, also written to the log), and a code not scanned in two minutes expires.
+// content, also written to the log), and a code not scanned in Cloud189:QRCodeSeconds (default
+// 120) expires.
 // DataFolder/users.json keeps the users (PBKDF2-hashed passwords, refresh tokens); each account
 // keeps real files under DataFolder/drives/<user>/files, deleted items under .../recycle, partly
 // sent uploads under .../uploads and the ids of its items in .../index.json (the root is 0).
@@ -22,7 +23,7 @@ namespace StandInServers
 {
     public static class Cloud189Server
     {
-        const int TokenSeconds = 1800, QRSeconds = 120, UrlSeconds = 600;
+        const int TokenSeconds = 1800, UrlSeconds = 600;
         const long Capacity = 10L << 30;
         static readonly JsonSerializerOptions AsWritten = new JsonSerializerOptions();
         static readonly byte[] UrlKey = RandomNumberGenerator.GetBytes(32);
@@ -158,6 +159,7 @@ namespace StandInServers
             var codes = new ConcurrentDictionary<string, QRCode>();
             var uploads = new ConcurrentDictionary<long, Upload>();
             long nextUpload = 0;
+            var qrSeconds = app.Configuration.GetValue("Cloud189:QRCodeSeconds", 120);
             var api = app.MapGroup("/cloud189");
 
             void Save()
@@ -232,7 +234,7 @@ namespace StandInServers
             api.MapPost("/qr", () =>
             {
                 var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
-                codes[code] = new QRCode { Expires = DateTime.UtcNow.AddSeconds(QRSeconds) };
+                codes[code] = new QRCode { Expires = DateTime.UtcNow.AddSeconds(qrSeconds) };
                 app.Logger.LogInformation("189 login QR code issued: {code}", code);
                 return Json(new { qrCode = code });
             });

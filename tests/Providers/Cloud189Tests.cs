@@ -13,7 +13,7 @@ namespace Tests.Providers
 {
     /// <summary>
     /// The 189 cloud through the engine's tree, against its stand-in started in-process with the
-    /// user "ann" registered.
+    /// user "ann" registered (its QR codes expire after 3 seconds).
     /// </summary>
     public class Cloud189Tests : EngineTest
     {
@@ -23,7 +23,7 @@ namespace Tests.Providers
 
         async Task<string> StartServer(string url)
         {
-            server = StandIns.Build(new[] { "--urls", url, "--DataFolder", Path.Combine(Dir, "standin") });
+            server = StandIns.Build(new[] { "--urls", url, "--DataFolder", Path.Combine(Dir, "standin"), "--Cloud189:QRCodeSeconds", "3" });
             await server.StartAsync();
             return server.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
         }
@@ -95,10 +95,16 @@ namespace Tests.Providers
         }
 
         [Fact]
-        public async Task QRLoginWaitsForTheScanAndRenewsARefusedAccessToken()
+        public async Task QRLoginWaitsForTheScanFailsWhenTheCodeExpiresAndRenewsARefusedAccessToken()
         {
             var api = await List.CreateCloudAPI<Cloud189>();
             var phone = new Phone();
+            api.QRCodeshower = phone;
+            Assert.False(await api.Login());
+            Assert.False(phone.Closed);
+            Assert.Null(await Root.FindFileByPath("/天翼云盘-ann"));
+
+            phone = new Phone();
             api.QRCodeshower = phone;
             var login = api.Login();
             var code = await phone.Code.Task;

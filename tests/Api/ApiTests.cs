@@ -7,15 +7,12 @@ using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
 using Grpc.Net.Client;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
-using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using StandInServers;
 using Xunit;
 using Zenbevan.CloudAPI;
-using ServiceProgram = CloudDriveService.Program;
 
 namespace Tests.Api
 {
@@ -29,7 +26,7 @@ namespace Tests.Api
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "apitest-" + Guid.NewGuid().ToString("N"));
         public string Disk => Path.Combine(Dir, "disk");
         WebApplication standIns;
-        public WebApplicationFactory<ServiceProgram> Factory;
+        public ServiceFactory Factory;
         public HttpClient Http;
         public CloudDriveFileSrv.CloudDriveFileSrvClient Grpc;
         public Metadata Token;
@@ -40,13 +37,7 @@ namespace Tests.Api
             standIns = StandIns.Build(new[] { "--urls", "http://127.0.0.1:0", "--DataFolder", Path.Combine(Dir, "standin") });
             await standIns.StartAsync();
             var standInUrl = standIns.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            Factory = new WebApplicationFactory<ServiceProgram>().WithWebHostBuilder(b => b
-                .UseSetting("CloudFSService:URL", standInUrl)
-                .UseSetting("Update:BaseURL", standInUrl + "/api/Versions/")
-                .UseSetting("WorkingDirectory", Path.Combine(Dir, "work"))
-                .UseSetting("JWT:Secret", "a-test-secret-of-at-least-32-bytes!")
-                .UseSetting("JWT:ValidIssuer", "test")
-                .UseSetting("JWT:ValidAudience", "test-clients"));
+            Factory = new ServiceFactory(Path.Combine(Dir, "work"), standInUrl);
             Http = Factory.CreateClient();
             Grpc = new CloudDriveFileSrv.CloudDriveFileSrvClient(GrpcChannel.ForAddress(Factory.Server.BaseAddress, new GrpcChannelOptions { HttpHandler = Factory.Server.CreateHandler() }));
             Assert.True(await Vars.APIList.AddLocalFolder(Disk, "Local"));
@@ -196,6 +187,45 @@ namespace Tests.Api
             Assert.True(deleted.Success);
             Assert.Empty(Directory.GetFiles(Path.Combine(f.Disk, "to")));
             Assert.False((await Grpc.DeleteFilesAsync(new MultiFileRequest(), f.Token)).Success);
+        }
+
+        [Fact]
+        public async Task CloudApiSetsNumericVarsOnlyAndPagesTheUploadTasks()
+        {
+            var token = (await Json("GetToken?username=ann@example.org&password=pw1")).GetProperty("token").GetString();
+            Http.DefaultRequestHeaders.Authorization = new("Bearer", token);
+            async Task<HttpResponseMessage> Set(string action, string name, object value) =>
+                await Http.PostAsJsonAsync("api/CloudAPI/" + action, new { PropertyName = name, Value = value });
+            Assert.Equal(HttpStatusCode.OK, (await Set("SetVars", "MaxTransferTasks", 1)).StatusCode);
+            Assert.Equal(1, (await Http.GetFromJsonAsync<JsonElement>("api/CloudAPI/GetVars?PropertyName=MaxTransferTasks")).GetProperty("value").GetInt64());
+            var refused = await Set("SetVars", "ProductName", "x");
+            Assert.Equal((HttpStatusCode.InternalServerError, "Invalid parameter"), (refused.StatusCode, await refused.Content.ReadAsStringAsync()));
+
+            Directory.CreateDirectory(Path.Combine(f.Dir, "cloud"));
+            var api = await Vars.APIList.CreateCloudAPI<Tests.Engine.FolderCloud>();
+            await api.Login(Path.Combine(f.Dir, "cloud"), "u1");
+            api.UploadGate = new TaskCompletionSource();
+            var folder = await Vars.APIList.Root.FindFileByPath("/TestCloud-u1");
+            foreach (var name in new[] { "a", "b", "c" })
+            {
+                var file = await folder.CreateFile(name, true, -1);
+                file.WriteFile(new byte[] { 1 }, 0, 1, -1);
+                file.CloseFile();
+            }
+            var page = await Http.GetFromJsonAsync<JsonElement>("api/CloudAPI/GetUploadTasks?PageNum=1&PageSize=2");
+            Assert.Equal(3, page.GetProperty("totalCount").GetInt32());
+            Assert.Equal("/TestCloud-u1/c", page.GetProperty("uploadTasks").EnumerateArray().Single().GetProperty("fullPathDisplayName").GetString());
+            Assert.Equal(3, (await Http.GetFromJsonAsync<JsonElement>("api/CloudAPI/GetUploadTasks")).GetProperty("uploadTasks").GetArrayLength());
+
+            const string cloud = "api/CloudAPI/{0}?CloudName=TestCloud&UserName=u1";
+            Assert.Equal(HttpStatusCode.OK, (await Set("SetCloudDownloadVars?CloudName=TestCloud&UserName=u1", "ReadTimeoutInSeconds", 2.5)).StatusCode);
+            Assert.Equal(2.5, api.httpDownloadParameters.ReadTimeoutInSeconds);
+            Assert.Equal(60, (await Http.GetFromJsonAsync<JsonElement>(string.Format(cloud, "GetSpaceInfo"))).GetProperty("freeSpace").GetInt64());
+            Vars.APIList.UploadTaskList.CancelAllTasks();
+            Assert.True(await Http.GetFromJsonAsync<bool>(string.Format(cloud, "Logout")));
+            var gone = await Http.GetAsync(string.Format(cloud, "Logout"));
+            Assert.Equal((HttpStatusCode.InternalServerError, "Can't find cloudapi"), (gone.StatusCode, await gone.Content.ReadAsStringAsync()));
+            Http.DefaultRequestHeaders.Authorization = null;
         }
     }
 }

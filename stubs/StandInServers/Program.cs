@@ -12,7 +12,10 @@ namespace StandInServers
         /// </summary>
         public static WebApplication Build(string[] args)
         {
-            var app = WebApplication.CreateBuilder(args).Build();
+            var builder = WebApplication.CreateBuilder(args);
+            // Uploads come in one request of any size, as the clouds' servers take them.
+            builder.WebHost.ConfigureKestrel(options => options.Limits.MaxRequestBodySize = null);
+            var app = builder.Build();
             var dataFolder = Path.GetFullPath(app.Configuration["DataFolder"] ?? "data");
             Directory.CreateDirectory(dataFolder);
             AccountService.Map(app, dataFolder);

@@ -4,6 +4,7 @@ using System.Text.Json;
 using CloudDriveSrv.Protos;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
+using Blazored.LocalStorage;
 using Grpc.Core;
 using Grpc.Net.Client;
 using Microsoft.AspNetCore.Builder;
@@ -226,6 +227,57 @@ namespace Tests.Api
             var gone = await Http.GetAsync(string.Format(cloud, "Logout"));
             Assert.Equal((HttpStatusCode.InternalServerError, "Can't find cloudapi"), (gone.StatusCode, await gone.Content.ReadAsStringAsync()));
             Http.DefaultRequestHeaders.Authorization = null;
+        }
+
+        /// <summary>
+        /// A browser's local storage, as Blazored.LocalStorage reaches it.
+        /// </summary>
+        class BrowserStorage : Microsoft.JSInterop.IJSRuntime
+        {
+            readonly Dictionary<string, string> items = new();
+
+            public ValueTask<T> InvokeAsync<T>(string identifier, object[] args) => InvokeAsync<T>(identifier, default, args);
+
+            public ValueTask<T> InvokeAsync<T>(string identifier, CancellationToken token, object[] args)
+            {
+                var key = (string)args[0];
+                if (identifier == "localStorage.getItem")
+                    return new((T)(object)items.GetValueOrDefault(key));
+                if (identifier == "localStorage.setItem")
+                    items[key] = (string)args[1];
+                else
+                    items.Remove(key);
+                return new(default(T));
+            }
+
+            public CloudDriveService.Areas.Identity.CloudFSAuthenticationStateProvider Page() => new(new ServiceCollection()
+                .AddSingleton<Microsoft.JSInterop.IJSRuntime>(this).AddBlazoredLocalStorage().BuildServiceProvider().GetRequiredService<Blazored.LocalStorage.ILocalStorageService>());
+        }
+
+        [Fact]
+        public async Task PageSignInsLastThroughAReloadUntilRemovedAndAllEndTogether()
+        {
+            var (a, b) = (new BrowserStorage(), new BrowserStorage());
+            async Task<string> User(BrowserStorage browser) => (await browser.Page().GetAuthenticationStateAsync()).User.Identity.Name;
+            var pageA = a.Page();
+            await pageA.AddUserAuthentication("ann@example.org");
+            Assert.Equal("ann@example.org", (await pageA.GetAuthenticationStateAsync()).User.Identity.Name);
+            Assert.Equal("ann@example.org", await User(a));
+            Assert.Null(await User(b));
+
+            var pageB = b.Page();
+            await pageB.AddUserAuthentication("ann@example.org");
+            await pageA.RemoveUserAuthentication();
+            Assert.Null(await User(a));
+            Assert.Equal("ann@example.org", await User(b));
+
+            await pageA.AddUserAuthentication("ann@example.org");
+            bool told = false;
+            pageB.AuthenticationStateChanged += _ => told = true;
+            await pageA.RemoveAllUserAuthentication(true);
+            Assert.True(told);
+            Assert.Null(await User(a));
+            Assert.Null(await User(b));
         }
     }
 }

@@ -9,8 +9,7 @@ using System.Threading.Tasks;
 namespace SharedRazorComponents.Pages
 {
     /// <summary>
-    /// FileBrowser's add-cloud action. It opens AddCloudModal, so the .csproj keeps this file out of
-    /// the build together with that dialog.
+    /// FileBrowser's add-cloud action: a menu of the clouds, each opening AddCloudModal.
     /// </summary>
     public partial class FileBrowser
     {

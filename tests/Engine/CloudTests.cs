@@ -21,13 +21,6 @@ namespace Tests.Engine
             return api;
         }
 
-        static async Task Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 500 && !condition(); i++)
-                await Task.Delay(20);
-            Assert.True(condition());
-        }
-
         int CountOf(TransferStatus status) => Queue.GetTasks("").Count(x => x.Value.Status == status);
 
         [Fact]

@@ -46,6 +46,16 @@ namespace Tests.Engine
             return file;
         }
 
+        /// <summary>
+        /// Waits up to 10 s for a condition that background work (an upload) makes true.
+        /// </summary>
+        protected static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++)
+                await Task.Delay(20);
+            Assert.True(condition());
+        }
+
         protected static async Task<byte[]> ReadAll(FileTreeItem file)
         {
             using var stream = file.OpenFileStream(-1, false);

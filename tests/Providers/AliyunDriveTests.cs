@@ -74,8 +74,7 @@ namespace Tests.Providers
             var data = new byte[10 * 1048576 + 5000];
             new Random(1).NextBytes(data);
             var file = await WriteFile("/阿里云盘-ann/music", "song.bin", data);
-            for (int i = 0; i < 500 && List.UploadTaskList.GetTasks("").Single().Value.Status != TransferStatus.Finish; i++)
-                await Task.Delay(20);
+            await Until(() => List.UploadTaskList.GetTasks("").Single().Value.Status == TransferStatus.Finish);
             Assert.NotNull(((CloudFile)file).Id);
             Assert.Same(file, (await music.GetSubFiles(default, true)).Single());
             Assert.Equal(data, await ReadAll(file));

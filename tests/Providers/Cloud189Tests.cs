@@ -60,8 +60,7 @@ namespace Tests.Providers
             api.httpDownloadParameters.ThreadReadLengthInKB = 4;
             var data = Enumerable.Range(0, 10000).Select(i => (byte)(i % 251)).ToArray();
             var file = await WriteFile("/天翼云盘-ann/music", "song.bin", data);
-            for (int i = 0; i < 500 && List.UploadTaskList.GetTasks("").Single().Value.Status != TransferStatus.Finish; i++)
-                await Task.Delay(20);
+            await Until(() => List.UploadTaskList.GetTasks("").Single().Value.Status == TransferStatus.Finish);
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(Files, "music", "song.bin")));
             Assert.Same(file, (await music.GetSubFiles(default, true)).Single());
             Assert.Equal(data, await ReadAll(file));

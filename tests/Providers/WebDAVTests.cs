@@ -71,8 +71,7 @@ namespace Tests.Providers
             Assert.True(Directory.Exists(Path.Combine(DavDir, "new folder")));
             var data = Enumerable.Range(0, 10000).Select(i => (byte)(i % 251)).ToArray();
             var file = await WriteFile(rootPath + "/new folder", "up load.bin", data);
-            for (int i = 0; i < 500 && ((CloudFile)file).Id == null; i++)
-                await Task.Delay(20);
+            await Until(() => ((CloudFile)file).Id != null);
             Assert.Equal(data, File.ReadAllBytes(Path.Combine(DavDir, "new folder", "up load.bin")));
             Assert.Equal(data, await ReadAll(file));
 

@@ -36,12 +36,7 @@ namespace Tests.Providers
             await base.DisposeAsync();
         }
 
-        async Task Uploaded(int count)
-        {
-            for (int i = 0; i < 500 && List.UploadTaskList.GetTasks("").Count(x => x.Value.Status == TransferStatus.Finish) < count; i++)
-                await Task.Delay(20);
-            Assert.Equal(count, List.UploadTaskList.GetTasks("").Count(x => x.Value.Status == TransferStatus.Finish));
-        }
+        Task Uploaded(int count) => Until(() => List.UploadTaskList.GetTasks("").Count(x => x.Value.Status == TransferStatus.Finish) == count);
 
         [Fact]
         public async Task LogsInUploadsInChunksReadsRenamesMovesDeletesAndComesBack()

@@ -249,6 +249,26 @@ namespace StandInServers
                 }
             });
 
+            // Totals of everything below an item (a file counts itself) and the folders above it.
+            api.MapGet("/category", (HttpContext context, string cid) =>
+            {
+                var a = Me(context);
+                lock (gate)
+                {
+                    var rel = PathOf(a, cid);
+                    if (rel == null)
+                        return Fail("No such item", 404);
+                    var full = Full(a, rel);
+                    var below = Directory.Exists(full) ? new DirectoryInfo(full).GetFileSystemInfos("*", SearchOption.AllDirectories) : new FileSystemInfo[] { new FileInfo(full) };
+                    var paths = new List<object>();
+                    for (var p = Path.GetDirectoryName(rel); !string.IsNullOrEmpty(p); p = Path.GetDirectoryName(p))
+                        paths.Insert(0, new { file_id = long.Parse(IdOf(a, p)), file_name = Path.GetFileName(p) });
+                    Save();
+                    var files = below.OfType<FileInfo>().ToList();
+                    return Json(new { count = files.Count, size = files.Sum(x => x.Length).ToString(), folder_count = below.Count(x => x is DirectoryInfo), is_share = "0", is_mark = "0", file_name = Path.GetFileName(rel), paths });
+                }
+            });
+
             api.MapPost("/folders", (HttpContext context, string cid, string name) =>
             {
                 var a = Me(context);

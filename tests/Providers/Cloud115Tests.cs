@@ -170,6 +170,22 @@ namespace Tests.Providers
         }
 
         [Fact]
+        public async Task DetailPropertiesTotalEverythingBelowAFolder()
+        {
+            await LoginByQR("ann");
+            Directory.CreateDirectory(Path.Combine(Store, "files", "a", "b", "c"));
+            File.WriteAllBytes(Path.Combine(Store, "files", "a", "b", "x.bin"), new byte[300]);
+            File.WriteAllBytes(Path.Combine(Store, "files", "a", "b", "c", "y.bin"), new byte[45]);
+            var folder = await Root.FindFileByPath("/115-ann/a/b");
+            Assert.True(folder.HasDetailProperties);
+            var p = await folder.GetFileDetailProperties(default);
+            Assert.Equal(("b", 2L, 1L, 345L, "/a"), (p.FileName, p.TotalFileCount, p.TotalFolderCount, p.TotalSize, p.OriginalPath));
+
+            Directory.Delete(Path.Combine(Store, "files", "a"), true);
+            await Assert.ThrowsAsync<IOException>(() => folder.GetFileDetailProperties(default));
+        }
+
+        [Fact]
         public async Task RestQRLoginWaitsForTheScanOfTheCodeInTheLog()
         {
             await using var service = new ServiceFactory(Path.Combine(Dir, "service"), ServerUrl);

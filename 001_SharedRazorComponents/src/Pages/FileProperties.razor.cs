@@ -40,8 +40,8 @@ namespace SharedRazorComponents.Pages
                     return null;
 
                 // Copies into a new dictionary under the lock so rendering iterates a snapshot,
-                // and drops tags with null or empty values.
-                return new Dictionary<string, string>(from x in CurrentItem.MetaData where !string.IsNullOrEmpty(x.Value) select x);
+                // and keeps only the ShowTags tags that have values.
+                return new Dictionary<string, string>(from x in CurrentItem.MetaData where !string.IsNullOrEmpty(x.Value) && ShowTags.Contains(x.Key) select x);
             }
         }
 

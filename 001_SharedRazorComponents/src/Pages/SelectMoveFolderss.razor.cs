@@ -66,14 +66,16 @@ public class SelectMoveFolder : ComponentBase
         builder.OpenElement(13, "button");
         builder.AddAttribute(14, "class", "btn btn-info");
         builder.AddAttribute(15, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnCreateClicked));
-        builder.AddContent(16, L["Create"].Value);
+        // Create stays disabled until a node is picked; OnCreateClicked creates in that node.
+        builder.AddAttribute(16, "disabled", selected == null);
+        builder.AddContent(17, L["Create"].Value);
         builder.CloseElement();
-        builder.AddMarkupContent(17, "\r\n        ");
-        builder.OpenElement(18, "button");
-        builder.AddAttribute(19, "class", "btn btn-primary");
-        builder.AddAttribute(20, "disabled", CantMove);
-        builder.AddAttribute(21, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnMoveFolderSelected));
-        builder.AddContent(22, L["Move"].Value);
+        builder.AddMarkupContent(18, "\r\n        ");
+        builder.OpenElement(19, "button");
+        builder.AddAttribute(20, "class", "btn btn-primary");
+        builder.AddAttribute(21, "disabled", CantMove);
+        builder.AddAttribute(22, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnMoveFolderSelected));
+        builder.AddContent(23, L["Move"].Value);
         builder.CloseElement();
         builder.CloseElement();
 
@@ -90,8 +92,9 @@ public class SelectMoveFolder : ComponentBase
     {
         string foldername = "New Folder";
         string tmpfoldername = foldername;
-        // Candidate names are checked against the children of the selected tree node.
-        var alreadyexists = theTree.GetSelectedChildNodes();
+        // Candidate names are checked against the children of the selected tree node, loaded
+        // first when the node has not been expanded yet.
+        var alreadyexists = theTree.GetSelectedChildNodes() ?? await theTree.LoadSelectedChildNodes();
         int i = 1;
         while(alreadyexists.Where(x=>x.Item.Name.ToLower() == tmpfoldername.ToLower()).Count() > 0)
         {
@@ -108,6 +111,7 @@ public class SelectMoveFolder : ComponentBase
         FolderTree newtreeitem = new FolderTree(newitem, false);
         theTree.GetSelected()!.Children!.Add(newtreeitem);
         await theTree.SetSelectedNodeFromOut(newtreeitem);
+        selected = newitem;
         await InvokeAsync(()=>{
             StateHasChanged();
         });

@@ -261,6 +261,24 @@ namespace Zenbevan.CloudAPI
             return hits;
         }
 
+        protected internal override bool HasDetailProperties => true;
+
+        /// <summary>
+        /// Totals of everything below the item and the path of its folder from the cloud's root.
+        /// </summary>
+        protected internal override async Task<FileDetailProperties> GetDetailProperties(CloudItem item, CancellationToken token)
+        {
+            var info = await Call<Cloud115CategoryResult>(HttpMethod.Get, $"category?cid={item.Id}", token);
+            if (!long.TryParse(info?.size, out var size))
+                throw new IOException($"115: no details of {item.FullPathDisplayName}");
+            return new FileDetailProperties
+            {
+                FileName = info.file_name, TotalFileCount = info.count, TotalFolderCount = info.folder_count, TotalSize = size,
+                IsShared = info.is_share == "1", IsFaved = info.is_mark == "1",
+                OriginalPath = "/" + string.Join("/", info.paths.Select(x => x.file_name))
+            };
+        }
+
         #endregion
 
         #region offline files

@@ -76,7 +76,7 @@ namespace SharedRazorComponents
             }
 
             double dv = 0;
-            if (!double.TryParse(sv, out dv))
+            if (!double.TryParse(sv, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dv))
             {
                 return 0;
             }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using SharedRazorComponents;
 using Xunit;
 
@@ -24,6 +25,17 @@ namespace Tests.Shared
             Assert.Equal(3L << 30, FormatterTools.LongFromHString("3g"));
             Assert.Equal(42, FormatterTools.FromHString("42x"));
             Assert.Equal(0, FormatterTools.FromHString("-5M"));
+            // The dot stays the decimal mark where the culture writes a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1536, FormatterTools.FromHString("1.5K"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -37,8 +37,9 @@ namespace SharedRazorComponents
 
         private int InternalCompare(string xx, string yy)
         {
-            string x = xx?.ToLower();
-            string y = yy?.ToLower();
+            // Null compares as the empty string.
+            string x = xx?.ToLower() ?? "";
+            string y = yy?.ToLower() ?? "";
 
             // Strings that differ only in case compare equal, e.g. "A.txt" and "a.txt" give 0.
             if (x == y)
@@ -79,14 +80,14 @@ namespace SharedRazorComponents
                 }
             }
 
-            // If every shared part matches, the string with more parts sorts first.
+            // If every shared part matches, the string with fewer parts (its prefix) sorts first.
             if (y1.Length > x1.Length)
             {
-                returnVal = 1;
+                returnVal = -1;
             }
             else if (x1.Length > y1.Length)
             {
-                returnVal = -1;
+                returnVal = 1;
             }
             else
             {

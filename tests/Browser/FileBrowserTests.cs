@@ -84,6 +84,15 @@ public class FileBrowserTests : EngineTest
     }
 
     [Fact]
+    public async Task ANameSortsBeforeItselfWithDigitsOrLettersAfter()
+    {
+        foreach (var name in new[] { "ab", "a1", "a" })
+            File.WriteAllBytes(Path.Combine(Disk, name), new byte[1]);
+        var local = await Root.FindFileByPath("/Local");
+        Assert.Equal(new[] { "a", "a1", "ab" }, Names(Render(new SelectableItem(local, local, null)).Instance));
+    }
+
+    [Fact]
     public async Task ClickCtrlAndShiftSelectAsInAFileManagerAndTheTotalsFollow()
     {
         var cut = Render(await Tree());

@@ -13,6 +13,7 @@ namespace Tests.Shared
             Assert.Equal(new[] { "ep1.mkv", "Ep2.mkv", "ep 3.mkv", "ep10.mkv" }, names.OrderBy(x => x, new NaturalSortComparer<string>(true)));
             Assert.Equal(new[] { "ep10.mkv", "ep 3.mkv", "Ep2.mkv", "ep1.mkv" }, names.OrderBy(x => x, new NaturalSortComparer<string>(false)));
             Assert.Equal(0, new NaturalSortComparer<string>().Compare("A.txt", "a.txt"));
+            Assert.Equal(new[] { null, "a" }, new[] { "a", null }.OrderBy(x => x, new NaturalSortComparer<string>()));
         }
 
         [Fact]

@@ -437,8 +437,6 @@ namespace SharedRazorComponents.Data
                 }
                 string prefix = "/img/";
                 string name = "file";
-                // Unlike IconName, plain Audio has no case here, so it drops to the default branch
-                // and then to "file".
                 switch (this.MediaType)
                 {
                     case MediaType.Image:
@@ -450,6 +448,7 @@ namespace SharedRazorComponents.Data
                     case MediaType.VideoPlayable:
                         name = "play-circle";
                         break;
+                    case MediaType.Audio:
                     case MediaType.AudioPlayable:
                         name = "file-audio";
                         break;
@@ -582,14 +581,19 @@ namespace SharedRazorComponents.Data
         }
 
         /// <summary>
-        /// Two items are equal when their FullPathName is the same. An object that is not a
-        /// SelectableItemBase makes the cast null and throws. GetHashCode is not overridden.
+        /// Two items are equal when their FullPathName is the same, and so are their hash codes.
+        /// An object that is not a SelectableItemBase makes the cast null and throws.
         /// </summary>
         public override bool Equals(object? obj)
         {
             if(obj==null)
                 return false;
             return this.FullPathName == (obj as SelectableItemBase).FullPathName;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.FullPathName?.GetHashCode() ?? 0;
         }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace SharedRazorComponents.Pages
                         __builder.OpenElement(56, "span");
                         // The tooltip shows the exact byte count with thousands separators, while
                         // the cell shows FormatterTools' short form.
-                        __builder.AddAttribute(57, "title", f.Size.ToString("#,#") + " Bytes");
+                        __builder.AddAttribute(57, "title", f.Size.ToString("#,0") + " Bytes");
                         __builder.AddContent(58, FormatterTools.ToHString(f.Size, "B"));
                         __builder.CloseElement();
                     }

@@ -446,6 +446,9 @@ namespace SharedRazorComponents.Pages
         /// </summary>
         public void SetCurrentItem(SelectableItemBase item)
         {
+            // Space figures belong to the item they were read for.
+            if (item != CurrentItem)
+                spaceInfo = null;
             CurrentItem = item;
             if (CurrentItem.IsCloudRoot)
             {
@@ -483,10 +486,14 @@ namespace SharedRazorComponents.Pages
 
         private async Task GetSpaceInfo()
         {
-            if (CurrentItem == null || !CurrentItem.IsCloudRoot)
+            var item = CurrentItem;
+            if (item == null || !item.IsCloudRoot)
                 return;
 
-            spaceInfo = await CurrentItem.GetSpaceInfo(CancellationToken.None);
+            var info = await item.GetSpaceInfo(CancellationToken.None);
+            // An answer for an item no longer shown is dropped.
+            if (item == CurrentItem)
+                spaceInfo = info;
             await InvokeAsync(() =>
             {
                 StateHasChanged();

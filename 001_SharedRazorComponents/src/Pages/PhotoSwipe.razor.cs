@@ -124,7 +124,7 @@ namespace SharedRazorComponents.Pages
                     items.Add(new() { html = $@"<div class=""overlay-content"" style=""height: calc(100% - 44px)"">
                     <audio controls>
                         <source src=""{WebUtility.HtmlEncode(FileBrowser.PreviewFileURL(playableItems[i]))}"">
-                    </video>
+                    </audio>
                 </div>", title = playableItems[i].Name });
                 }
                 else
@@ -227,8 +227,8 @@ namespace SharedRazorComponents.Pages
                     width = -1,
                     height = -1
                 };
-                await evt.WaitAsync(15000);
-                if (getImageSizeEvents.ContainsKey(url))
+                // A wait that times out tries again.
+                if (await evt.WaitAsync(15000) && getImageSizeEvents.ContainsKey(url))
                 {
                     var data = getImageSizeEvents[url];
                     getImageSizeEvents.Remove(url);

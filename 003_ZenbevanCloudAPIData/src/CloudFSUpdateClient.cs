@@ -150,6 +150,13 @@ namespace Zenbevan.CloudAPI.Data
                 request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}/{newversion.ToString()}";
 
                 relv = await RestExecuteAsync<FileListResult>(request).ConfigureAwait(false);
+                if (relv.StatusCode != HttpStatusCode.OK)
+                {
+                    result.UpdateSuccess = false;
+                    result.ErrorMessage = relv.ErrMsg;
+                    logger.Error("check update error " + relv.ErrMsg);
+                    return result;
+                }
 
                 FileListResult fl = (FileListResult)relv.Data;
                 result.Description = fl.Description;
@@ -284,6 +291,10 @@ namespace Zenbevan.CloudAPI.Data
 
             var response = await client.ExecuteAsync<List<VersionItem>>(request);
             var result = response.Data;
+            if (result == null || result.Count == 0)
+            {
+                return result;
+            }
             var lastver = new Version(result[0].Version);
             await GetVersionInfo(lastver);
 
@@ -301,6 +312,10 @@ namespace Zenbevan.CloudAPI.Data
             var response = await client.ExecuteAsync<FileListResult>(request);
 
             var info = response.Data;
+            if (info == null)
+            {
+                return;
+            }
             string exefilename = "";
             foreach (var file in info.Files)
             {
@@ -312,7 +327,7 @@ namespace Zenbevan.CloudAPI.Data
             }
             if (!string.IsNullOrEmpty(exefilename))
             {
-                await DownloadFile(version, exefilename, "C:/");
+                await DownloadFile(version, exefilename, DownloadPath);
             }
         }
 
@@ -326,6 +341,7 @@ namespace Zenbevan.CloudAPI.Data
             var request = GetRestRequest();
             request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}/{version.ToString()}/{file}";
             var response = await client.DownloadDataAsync(request);
+            Directory.CreateDirectory(path);
             File.WriteAllBytes(Path.Combine(path, file), response);
 
         }
@@ -378,7 +394,7 @@ namespace Zenbevan.CloudAPI.Data
             }
             catch (Exception ex)
             {
-
+                relv.StatusCode = 0;
                 relv.ErrMsg = ex.Message;
             }
             return relv;

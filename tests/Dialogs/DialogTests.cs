@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using SharedRazorComponents.Data;
 using StandInServers;
@@ -94,13 +95,17 @@ namespace Tests.Dialogs
             Directory.CreateDirectory(Path.Combine(release, "1.0.1"));
             File.WriteAllText(Path.Combine(release, "1.0.1", "readme.txt"), "notes");
             File.WriteAllText(Path.Combine(release, "1.0.1", "new.bin"), "payload");
+            File.WriteAllText(Path.Combine(release, "1.0.1", "setup.exe"), "exe");
             var server = StandIns.Build(new[] { "--urls", "http://127.0.0.1:0", "--DataFolder", standins });
+            server.MapGet("/page/{**path}", () => Results.Content("<html></html>", "text/html"));
             await server.StartAsync();
             var url = server.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             CloudFSUpdateClient.BaseURL = url + "/api/Versions/";
             CloudFSUpdateClient.DownloadServers = new[] { url + "/updates" };
             CloudFSUpdateClient Client(string version) => new("CloudDriveService", "Linux", UpdateChannel.Release, "test", new Version(version), Path.Combine(Dir, "UpdateFiles"), 1000);
 
+            await Client("1.0.0").GetVersionList();
+            Assert.Equal("exe", File.ReadAllText(Path.Combine(Dir, "UpdateFiles", "setup.exe")));
             var found = await Client("1.0.0").GetUpdate();
             Assert.True(found.UpdateSuccess && found.HasUpdate && !found.ForceUpdate);
             Assert.Equal(new Version("1.0.1"), found.NewVersion);
@@ -109,9 +114,14 @@ namespace Tests.Dialogs
             var none = await Client("1.0.1").GetUpdate();
             Assert.True(none.UpdateSuccess);
             Assert.False(none.HasUpdate);
+            Directory.CreateDirectory(Path.Combine(release, "1.02"));
+            Assert.False((await Client("1.0.1").GetUpdate()).UpdateSuccess);
+            CloudFSUpdateClient.BaseURL = url + "/page/";
+            Assert.False((await Client("1.0.0").GetUpdate()).UpdateSuccess);
 
             await server.DisposeAsync();
             Assert.False((await Client("1.0.0").GetUpdate()).UpdateSuccess);
+            Assert.Null(await Client("1.0.0").GetVersionList());
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace CloudDriveService.ServerData
         /// </summary>
         public override async Task CheckUpdate()
         {
-            await Program.UpdateClient.GetUpdate();
+            if (!(await Program.UpdateClient.GetUpdate()).UpdateSuccess) throw new Exception("Update check failed");
         }
 
         public override Task DoUpdate() => Program.UpdateClient.DoUpdate();

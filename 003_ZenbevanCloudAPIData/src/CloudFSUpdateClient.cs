@@ -59,7 +59,16 @@ namespace Zenbevan.CloudAPI.Data
         }
         public async Task WatchForUpdates()
         {
-            var info = await GetUpdate().ConfigureAwait(false);
+            CloudFSUpdateInfo info;
+            try
+            {
+                info = await GetUpdate().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("check update error " + ex.Message);
+                info = new CloudFSUpdateInfo() { UpdateSuccess = false };
+            }
             if (info.UpdateSuccess)
             {
                 updateinterval = normalUpdateInterval;
@@ -80,7 +89,16 @@ namespace Zenbevan.CloudAPI.Data
 
         private async void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            var info = await GetUpdate().ConfigureAwait(false);
+            CloudFSUpdateInfo info;
+            try
+            {
+                info = await GetUpdate().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("check update error " + ex.Message);
+                info = new CloudFSUpdateInfo() { UpdateSuccess = false };
+            }
             if (info.UpdateSuccess)
             {
                 updateinterval = normalUpdateInterval;

@@ -125,7 +125,10 @@ namespace Zenbevan.CloudAPI.Data
 
             result.UpdateFiles = new List<string>();
             result.CurrentVersion = myVersion;
-            client = new RestClient(BaseURL);
+            if (client == null)
+            {
+                client = new RestClient(BaseURL);
+            }
             var request = GetRestRequest();
             request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}";
             logger.Info($"Checking update {AppID}/{SubAPPID}/{UpdateChannel}");
@@ -148,7 +151,7 @@ namespace Zenbevan.CloudAPI.Data
                 {
                     newversion = v;
                 }
-                if (newversion > myVersion)
+                if (v > myVersion)
                 {
                     result.HasUpdate = true;
                     result.ForceUpdate = (item.Status || result.ForceUpdate);

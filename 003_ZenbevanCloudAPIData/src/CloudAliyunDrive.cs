@@ -387,9 +387,7 @@ namespace Zenbevan.CloudAPI.Data
                     info.TotalSize += d.TotalSize;
                     info.Folders.Add(d);
                 }
-                // Adds one for this folder, but only when DirList is non-null, even if that list
-                // is empty. A folder whose DirList is null adds nothing to TotalFolders.
-                info.TotalFolders++;
+                info.TotalFolders += DirList.Count;
             }
             return info;
         }

@@ -73,9 +73,7 @@ namespace Zenbevan.CloudAPI.Data
 
                     dir.Folders.Add(thisdir);
                 }
-                // Adds one per non-null dirs list rather than one per child, so a node with three
-                // subfolders adds only 1 here.
-                dir.TotalFolders++;
+                dir.TotalFolders += dirs.Count;
             }
             return dir;
         }
@@ -130,8 +128,7 @@ namespace Zenbevan.CloudAPI.Data
 
                     dir.Folders.Add(thisdir);
                 }
-                // Counts once per non-null sub_fold list, not once per child.
-                dir.TotalFolders++;
+                dir.TotalFolders += sub_fold.Count;
             }
             return dir;
         }

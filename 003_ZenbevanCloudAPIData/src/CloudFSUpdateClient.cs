@@ -59,7 +59,16 @@ namespace Zenbevan.CloudAPI.Data
         }
         public async Task WatchForUpdates()
         {
-            var info = await GetUpdate().ConfigureAwait(false);
+            CloudFSUpdateInfo info;
+            try
+            {
+                info = await GetUpdate().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("check update error " + ex.Message);
+                info = new CloudFSUpdateInfo() { UpdateSuccess = false };
+            }
             if (info.UpdateSuccess)
             {
                 updateinterval = normalUpdateInterval;
@@ -80,7 +89,16 @@ namespace Zenbevan.CloudAPI.Data
 
         private async void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            var info = await GetUpdate().ConfigureAwait(false);
+            CloudFSUpdateInfo info;
+            try
+            {
+                info = await GetUpdate().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("check update error " + ex.Message);
+                info = new CloudFSUpdateInfo() { UpdateSuccess = false };
+            }
             if (info.UpdateSuccess)
             {
                 updateinterval = normalUpdateInterval;
@@ -107,7 +125,10 @@ namespace Zenbevan.CloudAPI.Data
 
             result.UpdateFiles = new List<string>();
             result.CurrentVersion = myVersion;
-            client = new RestClient(BaseURL);
+            if (client == null)
+            {
+                client = new RestClient(BaseURL);
+            }
             var request = GetRestRequest();
             request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}";
             logger.Info($"Checking update {AppID}/{SubAPPID}/{UpdateChannel}");
@@ -130,7 +151,7 @@ namespace Zenbevan.CloudAPI.Data
                 {
                     newversion = v;
                 }
-                if (newversion > myVersion)
+                if (v > myVersion)
                 {
                     result.HasUpdate = true;
                     result.ForceUpdate = (item.Status || result.ForceUpdate);
@@ -150,6 +171,13 @@ namespace Zenbevan.CloudAPI.Data
                 request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}/{newversion.ToString()}";
 
                 relv = await RestExecuteAsync<FileListResult>(request).ConfigureAwait(false);
+                if (relv.StatusCode != HttpStatusCode.OK)
+                {
+                    result.UpdateSuccess = false;
+                    result.ErrorMessage = relv.ErrMsg;
+                    logger.Error("check update error " + relv.ErrMsg);
+                    return result;
+                }
 
                 FileListResult fl = (FileListResult)relv.Data;
                 result.Description = fl.Description;
@@ -284,6 +312,10 @@ namespace Zenbevan.CloudAPI.Data
 
             var response = await client.ExecuteAsync<List<VersionItem>>(request);
             var result = response.Data;
+            if (result == null || result.Count == 0)
+            {
+                return result;
+            }
             var lastver = new Version(result[0].Version);
             await GetVersionInfo(lastver);
 
@@ -301,6 +333,10 @@ namespace Zenbevan.CloudAPI.Data
             var response = await client.ExecuteAsync<FileListResult>(request);
 
             var info = response.Data;
+            if (info == null)
+            {
+                return;
+            }
             string exefilename = "";
             foreach (var file in info.Files)
             {
@@ -312,7 +348,7 @@ namespace Zenbevan.CloudAPI.Data
             }
             if (!string.IsNullOrEmpty(exefilename))
             {
-                await DownloadFile(version, exefilename, "C:/");
+                await DownloadFile(version, exefilename, DownloadPath);
             }
         }
 
@@ -326,6 +362,7 @@ namespace Zenbevan.CloudAPI.Data
             var request = GetRestRequest();
             request.Resource = $"{AppID}/{SubAPPID}/{UpdateChannel}/{version.ToString()}/{file}";
             var response = await client.DownloadDataAsync(request);
+            Directory.CreateDirectory(path);
             File.WriteAllBytes(Path.Combine(path, file), response);
 
         }
@@ -378,7 +415,7 @@ namespace Zenbevan.CloudAPI.Data
             }
             catch (Exception ex)
             {
-
+                relv.StatusCode = 0;
                 relv.ErrMsg = ex.Message;
             }
             return relv;

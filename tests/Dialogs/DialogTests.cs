@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
 using SharedRazorComponents.Data;
+using SharedRazorComponents.Pages;
 using StandInServers;
 using Tests.Engine;
 using Xunit;
@@ -70,6 +71,18 @@ namespace Tests.Dialogs
             Assert.True(mounts.RemoveMountInfo(kept));
             CloudDriveManager.Start();
             Assert.Empty(mounts.GetMountInfos());
+        }
+
+        [Fact]
+        public async Task MountDialogsListTheKeptMountPointsWhenOpened()
+        {
+            var mounts = new MountData();
+            await mounts.AddMountInfo(new SharedRazorComponents.Data.MountInfo() { Name = "m", MountPoint = Path.Combine(Dir, "m"), RootPath = "/Local" });
+            var local = await new SelectableItem(Root, Root, null).FindFileByPath("/Local");
+            using var ctx = new BunitContext();
+            ctx.Services.AddLocalization();
+            Assert.Contains(Path.Combine(Dir, "m"), ctx.Render<MountManager>(p => p.Add(x => x.MountDataManager, mounts)).Markup);
+            Assert.Contains(Path.Combine(Dir, "m"), ctx.Render<AddMountPoint>(p => p.Add(x => x.MountDataManager, mounts).Add(x => x.CurrentDir, local)).Markup);
         }
 
         [Fact]

@@ -136,7 +136,7 @@ namespace SharedRazorComponents.Pages
                 builder.AddAttribute(63, "id", "select-drive-type");
                 // Drive type stays locked while mounted and until a mount point exists.
                 // OnSelectMountPointClicked resets it for paths that are not drive letters.
-                builder.AddAttribute(64, "disabled", newMountInfo.IsMounted || newMountInfo.MountPoint == null);
+                builder.AddAttribute(64, "disabled", newMountInfo.IsMounted || string.IsNullOrEmpty(newMountInfo.MountPoint));
                 builder.AddAttribute(65, "value", BindConverter.FormatValue<MountDriveType>(newMountInfo.DriveType));
                 builder.AddAttribute(66, "onchange", EventCallback.Factory.CreateBinder<MountDriveType>(this, (MountDriveType value) => newMountInfo.DriveType = value, newMountInfo.DriveType));
                 builder.SetUpdatesAttributeName("value");
@@ -355,9 +355,11 @@ namespace SharedRazorComponents.Pages
             if (firstRender)
             {
                 // This runs once, after the first render. The new entry is tied to the current
-                // folder, and the list is limited to entries already made for that folder.
+                // folder, and the list is limited to entries already made for that folder; the
+                // render that follows shows it.
                 newMountInfo.RootPath = CurrentDir.FullPathName;
                 mountInfos = new Dictionary<int, MountInfo>(MountDataManager.GetMountInfos().Where(x => x.Value.RootPath == CurrentDir.FullPathName).Select(x => KeyValuePair.Create(x.Key, x.Value)));
+                StateHasChanged();
             }
         }
 

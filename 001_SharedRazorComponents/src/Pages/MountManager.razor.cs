@@ -196,13 +196,15 @@ namespace SharedRazorComponents.Pages
 		}
 
 		/// <summary>
-		/// The list loads after the first render, not during initialisation.
+		/// The list loads after the first render, not during initialisation, and then renders again
+		/// to show it.
 		/// </summary>
 		protected override async Task OnAfterRenderAsync(bool firstRender)
 		{
 			if (firstRender)
 			{
 				mountInfos = MountDataManager.GetMountInfos();
+				StateHasChanged();
 			}
 		}
 

@@ -72,19 +72,6 @@ namespace Blazored.Modal
             return Task.CompletedTask;
         }
 
-        /// <summary>
-        /// Renders once more after the dialog is first shown, so a dialog body that loads its data
-        /// after its first render shows it.
-        /// </summary>
-        protected override async Task OnAfterRenderAsync(bool firstRender)
-        {
-            if (firstRender)
-            {
-                await Task.Yield();
-                StateHasChanged();
-            }
-        }
-
         private Task OnBackgroundClicked()
         {
             return Reference.Options.DisableBackgroundCancel == true ? Task.CompletedTask : CancelAsync();

@@ -148,5 +148,28 @@ namespace Tests.Dialogs
             manager.ClearFinishedTasks();
             Assert.Equal(0, manager.Count);
         }
+
+        [Fact]
+        public async Task UploadListFiltersAsTypedAndShowsARefreshFromAnotherThread()
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "cloud"));
+            var api = await List.CreateCloudAPI<FolderCloud>();
+            await api.Login(Path.Combine(Dir, "cloud"), "u1");
+            api.UploadGate = new TaskCompletionSource();
+            foreach (var name in new[] { "a1", "b1", "b2" })
+                await WriteFile("/TestCloud-u1", name, new byte[] { 1 });
+            using var ctx = new BunitContext();
+            ctx.Services.AddLocalization();
+            // With no manager the first load fails, and the page still renders.
+            Assert.Empty(ctx.Render<UploadStatus>().FindAll("tbody tr"));
+
+            var cut = ctx.Render<UploadStatus>(p => p.Add(x => x.UploadManager, new CloudDriveFileUploadManager()));
+            cut.Find("input[placeholder=Filter]").Input("b");
+            Assert.Equal(2, cut.FindAll("tbody tr").Count);
+            await WriteFile("/TestCloud-u1", "b3", new byte[] { 1 });
+            await Task.Run(() => cut.Instance.Refresh());
+            Assert.Equal(3, cut.FindAll("tbody tr").Count);
+            new CloudDriveFileUploadManager().CancelAllTasks();
+        }
     }
 }

@@ -104,10 +104,9 @@ namespace SharedRazorComponents.Pages
             builder.OpenElement(5, "span");
             builder.OpenElement(6, "input");
             builder.AddAttribute(7, "placeholder", "Filter");
-            // oninput updates the filter on each keystroke, and onchange binds it again on blur.
-            // Neither one reloads the list, so the filter only takes effect on the next GetData
-            // call.
-            builder.AddAttribute(8, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, ui => filter = (string)ui.Value));
+            // oninput updates the filter and reloads the list on each keystroke, and onchange
+            // binds it again on blur.
+            builder.AddAttribute(8, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, async ui => { filter = (string)ui.Value; await GetData(); }));
             builder.AddAttribute(9, "value", BindConverter.FormatValue(filter));
             builder.AddAttribute(10, "onchange", EventCallback.Factory.CreateBinder(this, new Action<string>(value => filter = value), filter));
             // This lets the browser's own edits to value stand when Blazor diffs the input.
@@ -122,8 +121,7 @@ namespace SharedRazorComponents.Pages
             AddToolButton(builder, 14, showResumeAll, (string)L["Resume All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnResumelAllTasksClicked));
             builder.CloseElement();
 
-            // AddPager reads _data without a null check, so _data must be set before the first
-            // render. If GetData failed, it is still null here.
+            // Until a load succeeds, _data is null and AddPager adds no pager.
             AddPager(builder, 15);
 
             builder.OpenElement(16, "table");
@@ -203,6 +201,10 @@ namespace SharedRazorComponents.Pages
 
         private void AddPager(RenderTreeBuilder builder, int sequence)
         {
+            if (_data == null)
+            {
+                return;
+            }
             builder.OpenRegion(sequence);
             builder.OpenComponent<BlazorPager>(0);
             builder.AddAttribute(1, "CurrentPage", _data.CurrentPage);
@@ -250,9 +252,9 @@ namespace SharedRazorComponents.Pages
                 // Page count from the filtered count, for example 101 tasks at 50 per page gives 3
                 // pages. With 0 tasks it gives 0.
                 var pc = (int)(Math.Ceiling(count / (double)_pageSize));
-                // If the filter shrinks the result, the current page is clamped to the last page.
-                // With 0 pages this sets _page to 0, so the next load asks for page -1.
-                if (pc < _page) _page = pc;
+                // If the filter shrinks the result, the current page is clamped to the last page,
+                // and to page 1 when there are 0 pages.
+                if (pc < _page) _page = Math.Max(pc, 1);
                 _data = new PagedResult<CloudDriveFileUploadInfo>()
                 {
                     CurrentPage = _page,
@@ -273,10 +275,11 @@ namespace SharedRazorComponents.Pages
 
         /// <summary>
         /// Public so the host can reload the list, for example on a timer or after a task changes.
+        /// It reloads and renders on the renderer's context, whatever thread calls it.
         /// </summary>
         public async Task Refresh()
         {
-            await GetData();
+            await InvokeAsync(async () => { await GetData(); StateHasChanged(); });
         }
 
         /// <summary>

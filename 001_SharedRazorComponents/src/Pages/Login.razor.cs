@@ -132,11 +132,11 @@ namespace SharedRazorComponents.Pages
                 builder.AddMarkupContent(23, "<div class=\"col-md-4 align-items-center d-flex\">Email</div>");
                 builder.OpenElement(24, "div");
                 builder.AddAttribute(25, "class", "col-md-8");
-                builder.AddElementReferenceCapture(26, reference => { emailInputRef = reference; });
                 builder.OpenComponent<InputText>(27);
                 builder.AddAttribute(28, "Value", loginData.Email);
                 builder.AddAttribute(29, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { loginData.Email = value; }));
                 builder.AddAttribute(30, "ValueExpression", (Expression<Func<string>>)(() => loginData.Email));
+                builder.AddComponentReferenceCapture(31, reference => { emailInputRef = (InputText)reference; });
                 builder.CloseComponent();
                 builder.CloseElement();
             }
@@ -151,12 +151,12 @@ namespace SharedRazorComponents.Pages
             builder.CloseElement();
             builder.OpenElement(46, "div");
             builder.AddAttribute(47, "class", "col-md-8");
-            builder.AddElementReferenceCapture(48, reference => { passwordInputRef = reference; });
             builder.OpenComponent<InputText>(49);
             builder.AddAttribute(50, "type", "password");
             builder.AddAttribute(51, "Value", loginData.Password);
             builder.AddAttribute(52, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { loginData.Password = value; }));
             builder.AddAttribute(53, "ValueExpression", (Expression<Func<string>>)(() => loginData.Password));
+            builder.AddComponentReferenceCapture(54, reference => { passwordInputRef = (InputText)reference; });
             builder.CloseComponent();
             builder.CloseElement();
             builder.CloseElement();
@@ -342,13 +342,13 @@ namespace SharedRazorComponents.Pages
             }
         }
 
-        ElementReference emailInputRef;
-        ElementReference passwordInputRef;
+        InputText emailInputRef;
+        InputText passwordInputRef;
 
         /// <summary>
-        /// Element references are captured only after rendering, so focus waits for the first
-        /// render. In password-only mode the email input is never rendered, so only the password
-        /// reference is used.
+        /// The inputs' element references are set only after rendering, so focus waits for the
+        /// first render. In password-only mode the email input is never rendered, so only the
+        /// password reference is used.
         /// </summary>
         protected async override Task OnAfterRenderAsync(bool firstRender)
         {
@@ -356,11 +356,11 @@ namespace SharedRazorComponents.Pages
             {
                 if (isCloudFSLogin)
                 {
-                    await passwordInputRef.FocusAsync();
+                    await passwordInputRef.Element!.Value.FocusAsync();
                 }
                 else
                 {
-                    await emailInputRef.FocusAsync();                    
+                    await emailInputRef.Element!.Value.FocusAsync();                    
                 }
             }
         }

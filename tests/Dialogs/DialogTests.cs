@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using SharedRazorComponents.Data;
+using SharedRazorComponents.Pages;
 using StandInServers;
 using Tests.Engine;
 using Xunit;
@@ -71,6 +72,18 @@ namespace Tests.Dialogs
             Assert.True(mounts.RemoveMountInfo(kept));
             CloudDriveManager.Start();
             Assert.Empty(mounts.GetMountInfos());
+        }
+
+        [Fact]
+        public async Task MountDialogsListTheKeptMountPointsWhenOpened()
+        {
+            var mounts = new MountData();
+            await mounts.AddMountInfo(new SharedRazorComponents.Data.MountInfo() { Name = "m", MountPoint = Path.Combine(Dir, "m"), RootPath = "/Local" });
+            var local = await new SelectableItem(Root, Root, null).FindFileByPath("/Local");
+            using var ctx = new BunitContext();
+            ctx.Services.AddLocalization();
+            Assert.Contains(Path.Combine(Dir, "m"), ctx.Render<MountManager>(p => p.Add(x => x.MountDataManager, mounts)).Markup);
+            Assert.Contains(Path.Combine(Dir, "m"), ctx.Render<AddMountPoint>(p => p.Add(x => x.MountDataManager, mounts).Add(x => x.CurrentDir, local)).Markup);
         }
 
         [Fact]
@@ -144,6 +157,29 @@ namespace Tests.Dialogs
             manager.CancelAllTasks();
             manager.ClearFinishedTasks();
             Assert.Equal(0, manager.Count);
+        }
+
+        [Fact]
+        public async Task UploadListFiltersAsTypedAndShowsARefreshFromAnotherThread()
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "cloud"));
+            var api = await List.CreateCloudAPI<FolderCloud>();
+            await api.Login(Path.Combine(Dir, "cloud"), "u1");
+            api.UploadGate = new TaskCompletionSource();
+            foreach (var name in new[] { "a1", "b1", "b2" })
+                await WriteFile("/TestCloud-u1", name, new byte[] { 1 });
+            using var ctx = new BunitContext();
+            ctx.Services.AddLocalization();
+            // With no manager the first load fails, and the page still renders.
+            Assert.Empty(ctx.Render<UploadStatus>().FindAll("tbody tr"));
+
+            var cut = ctx.Render<UploadStatus>(p => p.Add(x => x.UploadManager, new CloudDriveFileUploadManager()));
+            cut.Find("input[placeholder=Filter]").Input("b");
+            Assert.Equal(2, cut.FindAll("tbody tr").Count);
+            await WriteFile("/TestCloud-u1", "b3", new byte[] { 1 });
+            await Task.Run(() => cut.Instance.Refresh());
+            Assert.Equal(3, cut.FindAll("tbody tr").Count);
+            new CloudDriveFileUploadManager().CancelAllTasks();
         }
     }
 }

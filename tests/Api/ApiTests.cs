@@ -71,17 +71,26 @@ namespace Tests.Api
             f = fixture;
         }
 
-        Task<HttpResponseMessage> Get(string url, string token = null)
+        Task<HttpResponseMessage> Get(string url, string token = null) => Send(HttpMethod.Get, url, null, token);
+
+        /// <summary>
+        /// Posts form fields (written as in a query string) in the body, as a form does.
+        /// </summary>
+        Task<HttpResponseMessage> Post(string action, string form, string token = null) => Send(HttpMethod.Post, action, form, token);
+
+        Task<HttpResponseMessage> Send(HttpMethod method, string url, string form, string token)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, "api/CloudFSService/" + url);
+            var request = new HttpRequestMessage(method, "api/CloudFSService/" + url);
+            if (form != null)
+                request.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
             if (token != null)
                 request.Headers.Authorization = new("Bearer", token);
             return Http.SendAsync(request);
         }
 
-        async Task<JsonElement> Json(string url, string token = null)
+        async Task<JsonElement> Json(Task<HttpResponseMessage> sent)
         {
-            var response = await Get(url, token);
+            var response = await sent;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return await response.Content.ReadFromJsonAsync<JsonElement>();
         }
@@ -90,20 +99,20 @@ namespace Tests.Api
         public async Task TokensAreGivenToTheLoggedInAccountOnlyAndOpenTheApis()
         {
             await Vars.APIList.Logout();
-            Assert.Equal(HttpStatusCode.ServiceUnavailable, (await Get("GetToken?username=&password=")).StatusCode);
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, (await Post("GetToken", "username=&password=")).StatusCode);
             var refused = await Assert.ThrowsAsync<RpcException>(() => Grpc.GetSystemInfoAsync(new Empty()).ResponseAsync);
             Assert.Equal(StatusCode.Unauthenticated, refused.StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await Get("ChangePassword?OldPassword=a&NewPassword=b")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Post("ChangePassword", "OldPassword=a&NewPassword=b")).StatusCode);
 
-            Assert.Equal(HttpStatusCode.OK, (await Get("Register?Email=bob@example.org&Password=pw1&Description=d")).StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, (await Get("Register?Email=bob@example.org&Password=pw1")).StatusCode);
-            Assert.False((await Json("Login?UserName=bob@example.org&Password=bad")).GetProperty("isLogin").GetBoolean());
-            Assert.True((await Json("Login?UserName=bob@example.org&Password=pw1")).GetProperty("isLogin").GetBoolean());
-            Assert.Equal("bob@example.org", (await Json("GetLoginStatus")).GetProperty("userName").GetString());
-            Assert.Equal(HttpStatusCode.Forbidden, (await Get("GetToken?username=bob@example.org&password=bad")).StatusCode);
-            var token = (await Json("GetToken?username=bob@example.org&password=pw1")).GetProperty("token").GetString();
+            Assert.Equal(HttpStatusCode.OK, (await Post("Register", "Email=bob@example.org&Password=pw1&Description=d")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Post("Register", "Email=bob@example.org&Password=pw1")).StatusCode);
+            Assert.False((await Json(Post("Login", "UserName=bob@example.org&Password=bad"))).GetProperty("isLogin").GetBoolean());
+            Assert.True((await Json(Post("Login", "UserName=bob@example.org&Password=pw1"))).GetProperty("isLogin").GetBoolean());
+            Assert.Equal("bob@example.org", (await Json(Get("GetLoginStatus"))).GetProperty("userName").GetString());
+            Assert.Equal(HttpStatusCode.Forbidden, (await Post("GetToken", "username=bob@example.org&password=bad")).StatusCode);
+            var token = (await Json(Post("GetToken", "username=bob@example.org&password=pw1"))).GetProperty("token").GetString();
 
-            var changed = await Json("ChangePassword?OldPassword=pw1&NewPassword=pw2", token);
+            var changed = await Json(Post("ChangePassword", "OldPassword=pw1&NewPassword=pw2", token));
             Assert.True(changed.GetProperty("sucess").GetBoolean());
             Assert.False((await Grpc.GetTokenAsync(new GetTokenRequest { UserName = "bob@example.org", Password = "pw1" })).Success);
             var grpcToken = await Grpc.GetTokenAsync(new GetTokenRequest { UserName = "bob@example.org", Password = "pw2" });
@@ -114,15 +123,22 @@ namespace Tests.Api
             Assert.StartsWith(System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(Vars).Assembly.Location).ProductVersion + " (Build", runtime.CloudAPIVersion);
 
             Assert.Equal(HttpStatusCode.OK, (await Get("Logout", token)).StatusCode);
-            Assert.False((await Json("GetLoginStatus")).GetProperty("isLogin").GetBoolean());
+            Assert.False((await Json(Get("GetLoginStatus"))).GetProperty("isLogin").GetBoolean());
             Assert.True((await Vars.APIList.Login("ann@example.org", "pw1")).success);
+        }
+
+        [Fact]
+        public async Task PasswordsInTheUrlGiveNoToken()
+        {
+            Assert.NotEqual("application/json", (await Get("GetToken?username=ann@example.org&password=pw1")).Content.Headers.ContentType.MediaType);
+            Assert.Equal(HttpStatusCode.Forbidden, (await Post("GetToken?username=ann@example.org&password=pw1", "")).StatusCode);
         }
 
         [Fact]
         public async Task InvalidParametersReachTheCallerAsAnErrorWithTheMessage()
         {
-            var token = (await Json("GetToken?username=ann@example.org&password=pw1")).GetProperty("token").GetString();
-            foreach (var response in new[] { await Get("Register?Email=&Password=x"), await Get("ChangePassword?OldPassword=pw1", token) })
+            var token = (await Json(Post("GetToken", "username=ann@example.org&password=pw1"))).GetProperty("token").GetString();
+            foreach (var response in new[] { await Post("Register", "Email=&Password=x"), await Post("ChangePassword", "OldPassword=pw1", token) })
             {
                 Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
                 Assert.Equal("Invalid parameter", await response.Content.ReadAsStringAsync());
@@ -193,7 +209,7 @@ namespace Tests.Api
         [Fact]
         public async Task CloudApiSetsNumericVarsOnlyAndPagesTheUploadTasks()
         {
-            var token = (await Json("GetToken?username=ann@example.org&password=pw1")).GetProperty("token").GetString();
+            var token = (await Json(Post("GetToken", "username=ann@example.org&password=pw1"))).GetProperty("token").GetString();
             Http.DefaultRequestHeaders.Authorization = new("Bearer", token);
             async Task<HttpResponseMessage> Set(string action, string name, object value) =>
                 await Http.PostAsJsonAsync("api/CloudAPI/" + action, new { PropertyName = name, Value = value });

@@ -35,10 +35,10 @@ namespace Tests.Api
         public async Task<HttpClient> LoggedInClient(string user, string password)
         {
             var client = CreateClient();
-            var (u, p) = (Uri.EscapeDataString(user), Uri.EscapeDataString(password));
-            (await client.GetAsync($"api/CloudFSService/Register?Email={u}&Password={p}")).EnsureSuccessStatusCode();
-            (await client.GetAsync($"api/CloudFSService/Login?UserName={u}&Password={p}")).EnsureSuccessStatusCode();
-            var token = JsonConvert.DeserializeObject<CloudDriveService.Data.JWTToken>(await client.GetStringAsync($"api/CloudFSService/GetToken?username={u}&password={p}"));
+            FormUrlEncodedContent Form(string name, string pass) => new(new Dictionary<string, string> { [name] = user, [pass] = password });
+            (await client.PostAsync("api/CloudFSService/Register", Form("Email", "Password"))).EnsureSuccessStatusCode();
+            (await client.PostAsync("api/CloudFSService/Login", Form("UserName", "Password"))).EnsureSuccessStatusCode();
+            var token = JsonConvert.DeserializeObject<CloudDriveService.Data.JWTToken>(await (await client.PostAsync("api/CloudFSService/GetToken", Form("username", "password"))).Content.ReadAsStringAsync());
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token.Token);
             return client;
         }

@@ -31,8 +31,8 @@ namespace CloudDriveService.Controllers
         }
 
         [AllowAnonymous]
-        [HttpGet("[action]")]
-        public async Task<ActionResult<Zenbevan.CloudAPI.Data.CloudFSServiceStatus>> Login([FromQuery] string UserName, [FromQuery] string Password)
+        [HttpPost("[action]")]
+        public async Task<ActionResult<Zenbevan.CloudAPI.Data.CloudFSServiceStatus>> Login([FromForm] string UserName, [FromForm] string Password)
         {
             var result = await Zenbevan.CloudAPI.Vars.APIList.Login(UserName, Password);
             var status = new Zenbevan.CloudAPI.Data.CloudFSServiceStatus() { IsLogin = result.success, ErrorMessage = result.errMsg.error, UserName = UserName };
@@ -42,8 +42,8 @@ namespace CloudDriveService.Controllers
 
 
         [AllowAnonymous]
-        [HttpGet("[action]")]
-        public async Task<ActionResult<JWTToken>> GetToken([FromQuery] string username, [FromQuery] string password)
+        [HttpPost("[action]")]
+        public async Task<ActionResult<JWTToken>> GetToken([FromForm] string username, [FromForm] string password)
         {
             if (!CloudDriveManager.cloudAPIList.IsLogin)
             {
@@ -81,8 +81,8 @@ namespace CloudDriveService.Controllers
         }
 
         [AllowAnonymous]
-        [HttpGet("[action]")]
-        public async Task<ActionResult> Register([FromQuery]string Email, [FromQuery]string Password, [FromQuery] string Description)
+        [HttpPost("[action]")]
+        public async Task<ActionResult> Register([FromForm]string Email, [FromForm]string Password, [FromForm] string Description)
         {
             if (string.IsNullOrEmpty(Email) || string.IsNullOrEmpty(Password))
             {
@@ -103,8 +103,8 @@ namespace CloudDriveService.Controllers
             }
         }
 
-        [HttpGet("[action]")]
-        public async Task<ActionResult<Zenbevan.CloudAPI.Data.CloudFSServiceChangePasswordResult>> ChangePassword([FromQuery] string OldPassword, [FromQuery] string NewPassword)
+        [HttpPost("[action]")]
+        public async Task<ActionResult<Zenbevan.CloudAPI.Data.CloudFSServiceChangePasswordResult>> ChangePassword([FromForm] string OldPassword, [FromForm] string NewPassword)
         {
             if (string.IsNullOrEmpty(OldPassword)|| string.IsNullOrEmpty(NewPassword))
             {

@@ -78,5 +78,14 @@ namespace Tests.Engine
             Assert.Equal(-3, await List.Register("dan", "pw", "dan", ""));
             Assert.Equal("network_error", (await List.Login("bob", "pw")).errMsg.error);
         }
+
+        [Fact]
+        public async Task RestRegisterAnswersBadGatewayWhenTheAccountServiceFails()
+        {
+            await server.StopAsync();
+            await using var service = new Api.ServiceFactory(Path.Combine(Dir, "service"), AccountUrl);
+            var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["Email"] = "dan", ["Password"] = "pw" });
+            Assert.Equal(System.Net.HttpStatusCode.BadGateway, (await service.CreateClient().PostAsync("api/CloudFSService/Register", form)).StatusCode);
+        }
     }
 }

@@ -99,7 +99,7 @@ namespace CloudDriveService.Controllers
             }
             else
             {
-                return StatusCode(0);
+                return StatusCode(StatusCodes.Status502BadGateway);
             }
         }
 

@@ -22,6 +22,23 @@ namespace Tests.Web
                 base.ReadAsync(buffer, offset, Math.Min(count, 700_000), token);
         }
 
+        /// <summary>
+        /// Ends before the Length it reports, as an upload broken off by the browser.
+        /// </summary>
+        private class CutShort : MemoryStream
+        {
+            public CutShort(byte[] content) : base(content) { }
+            public override long Length => base.Length + 1000;
+        }
+
+        [Fact]
+        public async Task AnUploadCutShortFailsInsteadOfSpinning()
+        {
+            var local = await Browsed.FindFileByPath("/Local");
+            var upload = Task.Run(() => local.UploadFileStream("cut.bin", new CutShort(new byte[] { 1, 2, 3 })));
+            await Assert.ThrowsAsync<EndOfStreamException>(() => upload.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
         [Fact]
         public async Task AnUploadedStreamLandsWholeOnTheDisk()
         {

@@ -312,7 +312,8 @@ namespace CloudDriveService.ServerData
         /// Copies the stream in 2 MiB (2097152-byte) chunks. The stream must report its Length. The
         /// write offset grows by the bytes actually read, so short reads still give contiguous
         /// writes. For example, with full reads a 5 MiB file writes 2097152 at 0, 2097152 at
-        /// 2097152, then 1048576 at 4194304.
+        /// 2097152, then 1048576 at 4194304. A stream that ends before its Length throws
+        /// EndOfStreamException, a failed write IOException; the file is closed either way.
         /// </summary>
         public override  async Task<SelectableItemBase> UploadFileStream(string fileName, Stream fileStream)
         {
@@ -320,15 +321,24 @@ namespace CloudDriveService.ServerData
             var thefile = await item.CreateFile(fileName, true, fileOpenContext);
             byte[] buffer = new byte[2097152];
             long readpos = 0;
-            while (readpos < fileStream.Length)
+            try
             {
-                int i = await fileStream.ReadAsync(buffer, 0, buffer.Length);
-                thefile.WriteFile(buffer, readpos, i, fileOpenContext);
-                readpos += i;
+                while (readpos < fileStream.Length)
+                {
+                    int i = await fileStream.ReadAsync(buffer, 0, buffer.Length);
+                    if (i == 0)
+                        throw new EndOfStreamException();
+                    if (thefile.WriteFile(buffer, readpos, i, fileOpenContext) < 0)
+                        throw new IOException("Write failed");
+                    readpos += i;
+                }
             }
-            // The file is flushed before it is closed.
-            thefile.FlushFile();
-            thefile.CloseFile();
+            finally
+            {
+                // The file is flushed before it is closed.
+                thefile.FlushFile();
+                thefile.CloseFile();
+            }
             return new SelectableItem(thefile, Root, shareCode);
         }
 

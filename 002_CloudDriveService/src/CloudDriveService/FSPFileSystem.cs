@@ -11,6 +11,7 @@ using static Fsp.FileSystemBase;
 using System.Security.Policy;
 using Zenbevan.CloudAPI.Data;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
@@ -152,6 +153,7 @@ namespace CloudDriveService
             "(A;;FA;;;BA)" +
             "(A;;FA;;;WD)"; 
         static byte[] FileSecurity;
+        readonly ConditionalWeakTable<FileTreeItem, byte[]> fileSecurity = new ConditionalWeakTable<FileTreeItem, byte[]>();
 
         public override int Init(Object Host0)
         {
@@ -224,7 +226,7 @@ namespace CloudDriveService
                 if (file == null)
                     return STATUS_OBJECT_NAME_NOT_FOUND;
 
-                SecurityDescriptor = FileSecurity;
+                SecurityDescriptor = fileSecurity.TryGetValue(file, out var security) ? security : FileSecurity;
                 if (file.IsDirectory)
                     FileAttributes = (UInt32)System.IO.FileAttributes.Directory;
                 return STATUS_SUCCESS;
@@ -290,7 +292,8 @@ namespace CloudDriveService
                 return STATUS_ACCESS_DENIED;
             }
 
-            FileSecurity = SecurityDescriptor;
+            if (SecurityDescriptor != null)
+                fileSecurity.AddOrUpdate(newFileItem, SecurityDescriptor);
 
             FileNode0 = newFileItem;
             FileInfo = GetFileInfo(newFileItem);
@@ -408,7 +411,16 @@ namespace CloudDriveService
             FileTreeItem file = (FileTreeItem)FileNode0;
 
             byte[] buf = new byte[Length];
-            var ret = await file.ReadFileAsync(buf, (long)Offset, (int)Length, context);
+            int ret;
+            try
+            {
+                ret = await file.ReadFileAsync(buf, (long)Offset, (int)Length, context);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("FSP Read " + file.DisplayName + " error: " + ex.Message);
+                ret = -1;
+            }
             if (ret < 0)
             {
                 BytesTransferred = 0;
@@ -464,13 +476,14 @@ namespace CloudDriveService
 
             byte[] buf = new byte[Length];
             Marshal.Copy(Buffer, buf, 0, (int)Length);
-            if (WriteToEndOfFile) file.SetSize((long)Offset + Length);
-            BytesTransferred = (uint)file.WriteFile(buf, (long)Offset, (int)Length, context);
+            if (WriteToEndOfFile) Offset = (ulong)file.Size;
+            int ret = file.WriteFile(buf, (long)Offset, (int)Length, context);
+            BytesTransferred = ret < 0 ? 0 : (uint)ret;
 
             FspFileInfo fileInfo = GetFileInfo(file);
-            fileInfo.FileSize = Offset + Length;
+            fileInfo.FileSize = Math.Max(fileInfo.FileSize, Offset + Length);
             
-            if (BytesTransferred >= 0)
+            if (ret >= 0)
             {
                 Host.SendWriteResponse(RequestHint, 0, BytesTransferred, ref fileInfo);
             }
@@ -562,6 +575,12 @@ namespace CloudDriveService
         {
             FileTreeItem parent = (FileTreeItem)ParentNode0;
             FileTreeItem file = parent.FindSubFileByName(FileName.Replace("\\", "/")).Result;
+            if (file == null)
+            {
+                NormalizedName = null;
+                FileInfo = default(FspFileInfo);
+                return STATUS_OBJECT_NAME_NOT_FOUND;
+            }
 
             NormalizedName = this.RelativePath(file);
             FileInfo = GetFileInfo(file);
@@ -584,7 +603,8 @@ namespace CloudDriveService
                 return STATUS_ACCESS_DENIED;
             }
             FileTreeItem fileNode = (FileTreeItem)FileNode0;
-            fileNode.Attributes = (System.IO.FileAttributes)FileAttributes;
+            if (FileAttributes != unchecked((UInt32)(-1)))
+                fileNode.Attributes = (System.IO.FileAttributes)FileAttributes;
             try
             {
                 if (CreationTime != 0)
@@ -681,6 +701,7 @@ namespace CloudDriveService
             else
             {
                 logger.Error("WinFSP rename file error: newParent not found");
+                return STATUS_OBJECT_PATH_NOT_FOUND;
             }
             
             if (!success)
@@ -697,7 +718,7 @@ namespace CloudDriveService
             Object FileDesc,
             ref Byte[] SecurityDescriptor)
         {
-            SecurityDescriptor = FileSecurity;
+            SecurityDescriptor = fileSecurity.TryGetValue((FileTreeItem)FileNode0, out var security) ? security : FileSecurity;
             return STATUS_SUCCESS;
         }
 

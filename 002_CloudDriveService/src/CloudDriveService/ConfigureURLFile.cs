@@ -25,7 +25,7 @@ namespace CloudDriveService
                     return c1 + $":{Vars.EmbedHTTPServerPort}";
                 }catch
                 {
-                    return "127.0.0.1";
+                    return "[InternetShortcut]\r\nURL=http://127.0.0.1" + (GlobalVars.httpPort == 80 ? "" : $":{Vars.EmbedHTTPServerPort}");
                 }
             }
         }

@@ -31,6 +31,10 @@ namespace CloudDriveService.Controllers
         public async Task<ActionResult<SpaceInfo>> GetSpaceInfo([FromQuery]string CloudName,[FromQuery]string UserName)
         {
             var api = await Vars.APIList.FindCloudAPI(CloudName, UserName);
+            if (api == null)
+            {
+                throw new Exception("Can't find cloudapi");
+            }
             var spaceInfo = await api.GetSpaceInfo();
             SpaceInfo result = new SpaceInfo();
             result.TotalSpace = spaceInfo.total_size;

@@ -113,7 +113,7 @@ namespace CloudDriveService.Shared
             parameters.Add(nameof(SharedRazorComponents.Shared.LoginOrRegisterModal.ServerData), serverData);
             parameters.Add(nameof(SharedRazorComponents.Shared.LoginOrRegisterModal.MountData), mountData);
             parameters.Add(nameof(SharedRazorComponents.Shared.LoginOrRegisterModal.LocalFileManager), localFileManager);
-            var options = BlazoredModalData.GetModalOptions(true);
+            var options = BlazoredModalData.GetModalOptions(disableCancel);
             var result = await modal!.Show<SharedRazorComponents.Shared.LoginOrRegisterModal>(L["Login"], parameters, options).Result;
             if (!result.Cancelled)
             {

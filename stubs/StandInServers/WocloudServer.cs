@@ -3,7 +3,7 @@
 // users are kept in DataFolder/wocloud/users.json with the MD5 of their password (the login proof
 // is built on it) and their bearer tokens. Each account's files are real files under
 // DataFolder/wocloud/<userid>/, their ids in DataFolder/wocloud/<userid>.json (files and folders
-// share one count; the root folder is 0). Bodies are the shapes of 003's Cloudv4.cs and WoCloud.cs
+// share one count; the root folder is 0). Bodies are the shapes of 003's WoCloudV4.cs and WoCloud.cs
 // classes, each wrapped in "data"; a refused login or token answers {error, error_description}
 // (401), any other refusal {err_code, err_message}.
 using System.Security.Cryptography;

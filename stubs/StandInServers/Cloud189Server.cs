@@ -10,7 +10,7 @@
 // keeps real files under DataFolder/drives/<user>/files, deleted items under .../recycle, partly
 // sent uploads under .../uploads and the ids of its items in .../index.json (the root is 0).
 // Answers use the JSON shapes of 003's Cloud189CommonData.cs, Cloud189UploadData.cs and
-// CloudAPIData.2.cs; a refusal is an `error` {code, message}.
+// Cloud189Data.cs; a refusal is an `error` {code, message}.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;

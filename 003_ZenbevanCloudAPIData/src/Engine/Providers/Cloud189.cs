@@ -16,7 +16,7 @@ namespace Zenbevan.CloudAPI
     /// The 189 cloud: logs in by user name and password or by a QR code scanned with its phone
     /// app, then works through its server at Vars.CloudServerURLs["Cloud189"]. Logins, account,
     /// listing, search and item replies come in the lower-case shapes of Cloud189CommonData.cs;
-    /// uploads and download addresses in the capitalised ones of CloudAPIData.2.cs. A login is
+    /// uploads and download addresses in the capitalised ones of Cloud189Data.cs. A login is
     /// kept as its refresh token; an access token the server refuses is renewed with it once.
     /// </summary>
     public class Cloud189 : CloudAPIWithQRScan

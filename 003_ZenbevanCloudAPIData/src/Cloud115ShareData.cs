@@ -6,7 +6,7 @@ namespace Zenbevan.CloudAPI.Data
     /// <summary>
     /// 115://
     /// </summary>
-    public class Cloud115SharedDir1
+    public class Cloud115SharedDir
     {
         private const string start115 = "115://";
         public string dir_name { get; set; }
@@ -15,7 +15,7 @@ namespace Zenbevan.CloudAPI.Data
         /// 文件名|大小|SHA1|分片SHA1
         /// </summary>
         public List<string> files { get; set; }
-        public List<Cloud115SharedDir1> dirs { get; set; }
+        public List<Cloud115SharedDir> dirs { get; set; }
 
         /// <summary>
         /// Builds the directory tree recursively; every total includes all nested entries.
@@ -79,7 +79,7 @@ namespace Zenbevan.CloudAPI.Data
         }
     }
 
-    public class Cloud115SharedDir2
+    public class Cloud115SharedFolder
     {
         public string fold_name { get; set; }
 
@@ -87,7 +87,7 @@ namespace Zenbevan.CloudAPI.Data
         /// 文件名|大小|SHA1|分片SHA1
         /// </summary>
         public List<string> files { get; set; }
-        public List<Cloud115SharedDir2> sub_fold { get; set; }
+        public List<Cloud115SharedFolder> sub_fold { get; set; }
 
         public SharedDirectoryInfo ConvertoToSharedDirectoryInfo()
         {

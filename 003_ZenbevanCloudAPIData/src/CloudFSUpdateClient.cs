@@ -45,7 +45,7 @@ namespace Zenbevan.CloudAPI.Data
         double normalUpdateInterval;
         double updateinterval;
         private System.Timers.Timer timer;
-        public CloudFSUpdateClient( string appid,string subappid, UpdateChannel channel,string clientstr, Version clientver,string downloadPath,double uintval)
+        public CloudFSUpdateClient( string appid,string subappid, UpdateChannel channel,string clientstr, Version clientver,string downloadPath,double interval)
         {
             AppID = appid;
             SubAPPID = subappid;
@@ -54,8 +54,8 @@ namespace Zenbevan.CloudAPI.Data
             clientVersion = clientver;
             myVersion =   clientver;
             DownloadPath = downloadPath;
-            normalUpdateInterval = uintval;
-            updateinterval = uintval;
+            normalUpdateInterval = interval;
+            updateinterval = interval;
         }
         public async Task WatchForUpdates()
         {

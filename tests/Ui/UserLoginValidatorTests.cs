@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Ui;
 
 /// <summary>
-/// The form validators as the library registers them (Data/UserLogin.cs, ServiceExtentions).
+/// The form validators as the library registers them (Data/UserLogin.cs, ServiceExtensions).
 /// </summary>
 public class UserLoginValidatorTests
 {

@@ -9,7 +9,7 @@ using SharedRazorComponents.Data;
 namespace SharedRazorComponents
 {
 
-    public static class ServiceExtentions
+    public static class ServiceExtensions
     {
         /// <summary>
         /// Validators are transient, so each IValidator&lt;T&gt; resolution gets a new instance.

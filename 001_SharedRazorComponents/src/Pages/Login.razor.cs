@@ -33,7 +33,7 @@ namespace SharedRazorComponents.Pages
         /// OnInitializedAsync writes this and the other backing fields directly, so loading values
         /// does not push SetMountInfo back to MountData.
         /// </summary>
-        private char _selecedtDriveLetter;
+        private char _selectedDriveLetter;
         private bool _autoMount;
         private MountDriveType _driveType;
         List<char> availableDriveLetters = null;
@@ -67,10 +67,10 @@ namespace SharedRazorComponents.Pages
         /// </summary>
         private char SelectedDriveLetter
         {
-            get => _selecedtDriveLetter;
+            get => _selectedDriveLetter;
             set
             {
-                _selecedtDriveLetter = value;
+                _selectedDriveLetter = value;
                 mountInfo.MountPoint = $"{SelectedDriveLetter}:";
                 MountData?.SetMountInfo(mountInfo);
             }
@@ -106,7 +106,7 @@ namespace SharedRazorComponents.Pages
         {
             builder.OpenComponent<EditForm>(0);
             builder.AddAttribute(1, "Model", loginData);
-            builder.AddAttribute(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandelValidSubmit));
+            builder.AddAttribute(2, "OnValidSubmit", EventCallback.Factory.Create<EditContext>(this, HandleValidSubmit));
             builder.AddAttribute(3, "style", "font-size: small");
             // The EditContext argument is not used. The form body reads loginData directly.
             builder.AddAttribute(4, "ChildContent", (RenderFragment<EditContext>)(context => BuildFormContent));
@@ -256,7 +256,7 @@ namespace SharedRazorComponents.Pages
         /// Runs only after validation passes. In password-only mode, OnLoginSuccess receives the
         /// saved user name from OnInitialized.
         /// </summary>
-        private async Task HandelValidSubmit()
+        private async Task HandleValidSubmit()
         {
             bool success = false;
             if (isCloudFSLogin)
@@ -328,12 +328,12 @@ namespace SharedRazorComponents.Pages
                     if (!string.IsNullOrEmpty(mountInfo.MountPoint))
                     {
                         // The letter is the first character of the mount point, so "E:" gives 'E'.
-                        _selecedtDriveLetter = mountInfo.MountPoint[0];
+                        _selectedDriveLetter = mountInfo.MountPoint[0];
                     }
                     else
                     {
                         // ' ' is used when no free letter exists.
-                        _selecedtDriveLetter = availableDriveLetters.Count > 0 ? availableDriveLetters[0] : ' ';
+                        _selectedDriveLetter = availableDriveLetters.Count > 0 ? availableDriveLetters[0] : ' ';
                     }
 
                     _autoMount = mountInfo.AutoMount;

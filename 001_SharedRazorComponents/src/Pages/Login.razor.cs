@@ -207,7 +207,7 @@ namespace SharedRazorComponents.Pages
             builder.AddAttribute(76, "type", "checkbox");
             // Null while mountResult is unset. Blazor omits null and false attribute values, so
             // the control stays enabled.
-            builder.AddAttribute(77, "disabled", (object)mountResult?.IsMounted);
+            builder.AddAttribute(77, "disabled", mountResult?.IsMounted);
             builder.AddAttribute(78, "checked", BindConverter.FormatValue(AutoMount));
             builder.AddAttribute(79, "onchange", EventCallback.Factory.CreateBinder(this, (bool value) => { AutoMount = value; }, AutoMount));
             builder.SetUpdatesAttributeName("checked");
@@ -217,7 +217,7 @@ namespace SharedRazorComponents.Pages
             builder.AddContent(81, (string)L["Drive Type"]);
             builder.AddMarkupContent(82, ": ");
             builder.OpenElement(83, "select");
-            builder.AddAttribute(84, "disabled", (object)mountResult?.IsMounted);
+            builder.AddAttribute(84, "disabled", mountResult?.IsMounted);
             builder.AddAttribute(85, "value", BindConverter.FormatValue<MountDriveType>(DriveType));
             builder.AddAttribute(86, "onchange", EventCallback.Factory.CreateBinder<MountDriveType>(this, value => { DriveType = value; }, DriveType));
             builder.SetUpdatesAttributeName("value");
@@ -235,7 +235,7 @@ namespace SharedRazorComponents.Pages
             builder.AddContent(91, (string)L["Select Drive"]);
             builder.AddMarkupContent(92, ": ");
             builder.OpenElement(93, "select");
-            builder.AddAttribute(94, "disabled", (object)mountResult?.IsMounted);
+            builder.AddAttribute(94, "disabled", mountResult?.IsMounted);
             builder.AddAttribute(95, "value", BindConverter.FormatValue<char>(SelectedDriveLetter));
             builder.AddAttribute(96, "onchange", EventCallback.Factory.CreateBinder<char>(this, value => { SelectedDriveLetter = value; }, SelectedDriveLetter));
             builder.SetUpdatesAttributeName("value");
@@ -243,8 +243,8 @@ namespace SharedRazorComponents.Pages
             foreach (char letter in availableDriveLetters ?? new List<char>())
             {
                 builder.OpenElement(97, "option");
-                builder.AddAttribute(98, "value", (object)letter);
-                builder.AddContent(99, (object)letter);
+                builder.AddAttribute(98, "value", letter);
+                builder.AddContent(99, letter);
                 builder.CloseElement();
             }
             builder.CloseElement();

@@ -104,7 +104,7 @@ namespace SharedRazorComponents.Pages
 				{
 					builder.OpenElement(38, "td");
 					builder.OpenElement(39, "select");
-					builder.AddAttribute(40, "value", (object)info.DriveType);
+					builder.AddAttribute(40, "value", info.DriveType);
 					// The lambda captures this row's entry, so each row's handlers save under
 					// their own key.
 					builder.AddAttribute(41, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, args => OnDriveTypeChanged(args, entry)));
@@ -129,7 +129,7 @@ namespace SharedRazorComponents.Pages
 					builder.OpenElement(46, "td");
 					builder.OpenElement(47, "input");
 					builder.AddAttribute(48, "style", "width:50px");
-					builder.AddAttribute(49, "value", (object)info.Uid);
+					builder.AddAttribute(49, "value", info.Uid);
 					builder.AddAttribute(50, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, args => OnUIDChanged(args, entry)));
 					builder.AddAttribute(51, "disabled", info.IsMounted);
 					builder.CloseElement();
@@ -138,7 +138,7 @@ namespace SharedRazorComponents.Pages
 					builder.OpenElement(53, "td");
 					builder.OpenElement(54, "input");
 					builder.AddAttribute(55, "style", "width:50px");
-					builder.AddAttribute(56, "value", (object)info.Gid);
+					builder.AddAttribute(56, "value", info.Gid);
 					builder.AddAttribute(57, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, args => OnGIDChanged(args, entry)));
 					builder.AddAttribute(58, "disabled", info.IsMounted);
 					builder.CloseElement();

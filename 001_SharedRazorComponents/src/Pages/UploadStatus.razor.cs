@@ -116,9 +116,9 @@ namespace SharedRazorComponents.Pages
             // The buttons use sequences 11 to 14, and each button wraps its frames in its own
             // region, so its inner sequence numbers can restart at 0.
             AddToolButton(builder, 11, showClear, (string)L["Clear"], EventCallback.Factory.Create<MouseEventArgs>(this, OnClearFatalClicked));
-            AddToolButton(builder, 12, showCancelAll, (string)L["Cancel All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnCancalAllTasksClicked));
+            AddToolButton(builder, 12, showCancelAll, (string)L["Cancel All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelAllTasksClicked));
             AddToolButton(builder, 13, showPauseAll, (string)L["Pause All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnPauseAllTasksClicked));
-            AddToolButton(builder, 14, showResumeAll, (string)L["Resume All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnResumelAllTasksClicked));
+            AddToolButton(builder, 14, showResumeAll, (string)L["Resume All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnResumeAllTasksClicked));
             builder.CloseElement();
 
             // Until a load succeeds, _data is null and AddPager adds no pager.
@@ -298,7 +298,7 @@ namespace SharedRazorComponents.Pages
                 UploadManager.ClearFatalTasks();
             }
         }
-        private async Task OnCancalAllTasksClicked()
+        private async Task OnCancelAllTasksClicked()
         {
             ModalParameters p = new ModalParameters();
             p.Add("Content", L["Confirm to cancel all tasks?"].ToString());
@@ -320,7 +320,7 @@ namespace SharedRazorComponents.Pages
         {
             UploadManager.PauseAllTasks();
         }
-        private void OnResumelAllTasksClicked()
+        private void OnResumeAllTasksClicked()
         {
             UploadManager.ResumeAllTasks();
         }

@@ -39,8 +39,7 @@ namespace SharedRazorComponents.Pages
                 {
                     // This is a substring match, so any status that contains "FatalError" counts,
                     // not only an exact match.
-                    var c = uploadTasks.Where(x => x.Status.Contains("FatalError")).Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status.Contains("FatalError")).Count() > 0;
                 }
                 return false;
             }
@@ -62,8 +61,7 @@ namespace SharedRazorComponents.Pages
                 {
                     // Shown whenever at least one task is not exactly "Pause", so it also shows
                     // for failed or finished tasks.
-                    var c = uploadTasks.Where(x => x.Status != "Pause").Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status != "Pause").Count() > 0;
                 }
                 return false;
             }
@@ -75,8 +73,7 @@ namespace SharedRazorComponents.Pages
             {
                 if (uploadTasks != null)
                 {
-                    var c = uploadTasks.Where(x => x.Status == "Pause").Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status == "Pause").Count() > 0;
                 }
                 return false;
             }

@@ -8,11 +8,11 @@ using System.Threading.Tasks;
 namespace SharedRazorComponents.Data
 {
     /// <summary>
-    /// Sort key and direction; SoftID holds the key, such as "name".
+    /// Sort key and direction; SortID holds the key, such as "name".
     /// </summary>
     public struct SortOptions
     {
-        public string SoftID { get; set; }
+        public string SortID { get; set; }
         public  bool IsAscending { get; set; }
     }
     
@@ -80,7 +80,7 @@ namespace SharedRazorComponents.Data
         /// <summary>
         /// Defaults to ascending by name.
         /// </summary>
-        public SortOptions SortOption = new SortOptions() { SoftID = "name", IsAscending = true };
+        public SortOptions SortOption = new SortOptions() { SortID = "name", IsAscending = true };
         public abstract Task<List<SelectableItemBase>> GetSubFiles(System.Threading.CancellationToken token, bool forceRefresh = false);
 
         public abstract Task<List<SelectableItemBase>> GetSearchResult(System.Threading.CancellationToken token, string searchfor, bool forceRefresh = false);

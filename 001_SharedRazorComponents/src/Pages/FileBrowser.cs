@@ -316,7 +316,7 @@ namespace SharedRazorComponents.Pages
         private void RenderSortButton(RenderTreeBuilder builder, int sequence, string sortId, string text)
         {
             var option = currentDir.SortOption;
-            string icon = option.SoftID != sortId ? "fa-sort" : option.IsAscending ? "fa-sort-up" : "fa-sort-down";
+            string icon = option.SortID != sortId ? "fa-sort" : option.IsAscending ? "fa-sort-up" : "fa-sort-down";
             RenderButton(builder, sequence, icon, text, () => SetSortOption(sortId));
         }
 
@@ -434,7 +434,7 @@ namespace SharedRazorComponents.Pages
         {
             var folderFirst = items.OrderBy(x => !x.IsDirectory);
             IOrderedEnumerable<SelectableItemBase> ordered;
-            switch (option.SoftID)
+            switch (option.SortID)
             {
                 case "size":
                     ordered = option.IsAscending ? folderFirst.ThenBy(x => x.Size) : folderFirst.ThenByDescending(x => x.Size);
@@ -454,8 +454,8 @@ namespace SharedRazorComponents.Pages
         private Task SetSortOption(string sortId)
         {
             var option = currentDir.SortOption;
-            option.IsAscending = option.SoftID != sortId || !option.IsAscending;
-            option.SoftID = sortId;
+            option.IsAscending = option.SortID != sortId || !option.IsAscending;
+            option.SortID = sortId;
             currentDir.SortOption = option;
             SetSubFiles(orderedSubFiles);
             return Task.CompletedTask;

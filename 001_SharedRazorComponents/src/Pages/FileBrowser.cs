@@ -97,7 +97,7 @@ namespace SharedRazorComponents.Pages
         }
 
         /// <summary>
-        /// Only in FileBrowser.AddCloud.cs, which is built once AddCloudModal is.
+        /// Implemented in FileBrowser.AddCloud.cs.
         /// </summary>
         partial void RenderAddCloud(RenderTreeBuilder builder);
 

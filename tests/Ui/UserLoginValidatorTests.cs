@@ -47,9 +47,9 @@ public class UserLoginValidatorTests
     [Fact]
     public void ChangePasswordData_NeedsBothPasswordsAndTheSameNewPasswordAgain()
     {
-        Assert.Empty(Rejected(new ChangePasswordData { OldPassword = "o", NewPassword = "n", NewPasswordAgian = "n" }));
-        Assert.Equal(new[] { "OldPassword", "NewPassword" }, Rejected(new ChangePasswordData { OldPassword = "", NewPassword = "", NewPasswordAgian = "" }));
-        Assert.Equal(new[] { "NewPasswordAgian" }, Rejected(new ChangePasswordData { OldPassword = "o", NewPassword = "n", NewPasswordAgian = "m" }));
+        Assert.Empty(Rejected(new ChangePasswordData { OldPassword = "o", NewPassword = "n", NewPasswordAgain = "n" }));
+        Assert.Equal(new[] { "OldPassword", "NewPassword" }, Rejected(new ChangePasswordData { OldPassword = "", NewPassword = "", NewPasswordAgain = "" }));
+        Assert.Equal(new[] { "NewPasswordAgain" }, Rejected(new ChangePasswordData { OldPassword = "o", NewPassword = "n", NewPasswordAgain = "m" }));
     }
 
     [Fact]

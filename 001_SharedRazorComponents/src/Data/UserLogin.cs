@@ -69,7 +69,7 @@ namespace SharedRazorComponents.Data
 
         public string NewPassword { get; set; }
 
-        public string NewPasswordAgian { get; set; }
+        public string NewPasswordAgain { get; set; }
     }
 
     /// <summary>
@@ -81,7 +81,7 @@ namespace SharedRazorComponents.Data
         {
             RuleFor(c => c.OldPassword).NotEmpty().WithName(L["Old Password"]);
             RuleFor(c => c.NewPassword).NotEmpty().WithName(L["New Password"]);
-            RuleFor(c => c.NewPasswordAgian).Equal(x => x.NewPassword).WithName(L["New Password again"]).WithMessage(L["Two passwords not identical"]);
+            RuleFor(c => c.NewPasswordAgain).Equal(x => x.NewPassword).WithName(L["New Password again"]).WithMessage(L["Two passwords not identical"]);
         }
     }
 

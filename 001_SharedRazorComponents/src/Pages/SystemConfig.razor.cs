@@ -80,7 +80,7 @@ namespace SharedRazorComponents.Pages
             {
                 EditFormBuilder.AddInputRow(rows, 0, this, L["Old Password"], changePasswordData.OldPassword, v => changePasswordData.OldPassword = v, () => changePasswordData.OldPassword, true);
                 EditFormBuilder.AddInputRow(rows, 1, this, L["New Password"], changePasswordData.NewPassword, v => changePasswordData.NewPassword = v, () => changePasswordData.NewPassword, true);
-                EditFormBuilder.AddInputRow(rows, 2, this, L["New Password again"], changePasswordData.NewPasswordAgian, v => changePasswordData.NewPasswordAgian = v, () => changePasswordData.NewPasswordAgian, true);
+                EditFormBuilder.AddInputRow(rows, 2, this, L["New Password again"], changePasswordData.NewPasswordAgain, v => changePasswordData.NewPasswordAgain = v, () => changePasswordData.NewPasswordAgain, true);
             }, passwordMsg, L["Change Password"]);
             builder.CloseElement();
         }

@@ -10,10 +10,10 @@ namespace SharedRazorComponents.Data
     /// </summary>
     public class FolderTree
     {
-        public FolderTree(SelectableItemBase item, bool expaned = false)
+        public FolderTree(SelectableItemBase item, bool expanded = false)
         {
             Item = item;
-            IsExpanded = expaned;
+            IsExpanded = expanded;
         }
         public bool IsExpanded { get; set; }
         public SelectableItemBase Item { get; set; }
@@ -70,11 +70,11 @@ namespace SharedRazorComponents.Data
 
         /// <summary>
         /// Walks the '/'-separated path from this node and loads children as needed. It returns
-        /// null if a part is missing, and returns this node at once if it already holds ft.
+        /// null if a part is missing, and returns this node at once if it already holds item.
         /// </summary>
-        public async Task<FolderTree> FindFolderTree(SelectableItemBase ft, string path)
+        public async Task<FolderTree> FindFolderTree(SelectableItemBase item, string path)
         {
-            if (Item == ft)
+            if (Item == item)
             {
                 return this;
             }

@@ -39,8 +39,7 @@ namespace SharedRazorComponents.Pages
                 {
                     // This is a substring match, so any status that contains "FatalError" counts,
                     // not only an exact match.
-                    var c = uploadTasks.Where(x => x.Status.Contains("FatalError")).Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status.Contains("FatalError")).Count() > 0;
                 }
                 return false;
             }
@@ -62,8 +61,7 @@ namespace SharedRazorComponents.Pages
                 {
                     // Shown whenever at least one task is not exactly "Pause", so it also shows
                     // for failed or finished tasks.
-                    var c = uploadTasks.Where(x => x.Status != "Pause").Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status != "Pause").Count() > 0;
                 }
                 return false;
             }
@@ -75,8 +73,7 @@ namespace SharedRazorComponents.Pages
             {
                 if (uploadTasks != null)
                 {
-                    var c = uploadTasks.Where(x => x.Status == "Pause").Count();
-                    return c > 0;
+                    return uploadTasks.Where(x => x.Status == "Pause").Count() > 0;
                 }
                 return false;
             }
@@ -116,9 +113,9 @@ namespace SharedRazorComponents.Pages
             // The buttons use sequences 11 to 14, and each button wraps its frames in its own
             // region, so its inner sequence numbers can restart at 0.
             AddToolButton(builder, 11, showClear, (string)L["Clear"], EventCallback.Factory.Create<MouseEventArgs>(this, OnClearFatalClicked));
-            AddToolButton(builder, 12, showCancelAll, (string)L["Cancel All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnCancalAllTasksClicked));
+            AddToolButton(builder, 12, showCancelAll, (string)L["Cancel All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnCancelAllTasksClicked));
             AddToolButton(builder, 13, showPauseAll, (string)L["Pause All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnPauseAllTasksClicked));
-            AddToolButton(builder, 14, showResumeAll, (string)L["Resume All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnResumelAllTasksClicked));
+            AddToolButton(builder, 14, showResumeAll, (string)L["Resume All"], EventCallback.Factory.Create<MouseEventArgs>(this, OnResumeAllTasksClicked));
             builder.CloseElement();
 
             // Until a load succeeds, _data is null and AddPager adds no pager.
@@ -298,7 +295,7 @@ namespace SharedRazorComponents.Pages
                 UploadManager.ClearFatalTasks();
             }
         }
-        private async Task OnCancalAllTasksClicked()
+        private async Task OnCancelAllTasksClicked()
         {
             ModalParameters p = new ModalParameters();
             p.Add("Content", L["Confirm to cancel all tasks?"].ToString());
@@ -320,7 +317,7 @@ namespace SharedRazorComponents.Pages
         {
             UploadManager.PauseAllTasks();
         }
-        private void OnResumelAllTasksClicked()
+        private void OnResumeAllTasksClicked()
         {
             UploadManager.ResumeAllTasks();
         }

@@ -1,6 +1,6 @@
 using SharedRazorComponents.Data;
 
-using MountInfo2 = Zenbevan.CloudAPI.Data.MountInfo;
+using CloudDriveMountInfo = Zenbevan.CloudAPI.Data.MountInfo;
 
 namespace CloudDriveService.ServerData
 {
@@ -118,9 +118,9 @@ namespace CloudDriveService.ServerData
         /// Field-by-field copy. A field added to either type must be added to both converters, or
         /// it is silently dropped.
         /// </summary>
-        static MountInfo2 ConvertToCloudDriveMI(MountInfo info)
+        static CloudDriveMountInfo ConvertToCloudDriveMI(MountInfo info)
         {
-            MountInfo2 result = new()
+            CloudDriveMountInfo result = new()
             {
                 Name = info.Name,
                 AutoMount = info.AutoMount,
@@ -136,7 +136,7 @@ namespace CloudDriveService.ServerData
             };
             return result;
         }
-        static MountInfo ConvertToLocalMI(MountInfo2 info)
+        static MountInfo ConvertToLocalMI(CloudDriveMountInfo info)
         {
             MountInfo result = new()
             {

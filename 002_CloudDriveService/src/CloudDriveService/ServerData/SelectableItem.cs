@@ -22,11 +22,11 @@ namespace CloudDriveService.ServerData
         public FileTreeItem item;
         public FileTreeItem Root;
         public string shareCode;
-        public SelectableItem(FileTreeItem i,FileTreeItem root, string sh)
+        public SelectableItem(FileTreeItem item,FileTreeItem root, string shareCode)
         {
-            item = i;
+            this.item = item;
             this.Root = root;
-            shareCode = sh;
+            this.shareCode = shareCode;
         }
 
         /// <summary>

@@ -325,12 +325,12 @@ namespace CloudDriveService.ServerData
             {
                 while (readpos < fileStream.Length)
                 {
-                    int i = await fileStream.ReadAsync(buffer, 0, buffer.Length);
-                    if (i == 0)
+                    int bytesRead = await fileStream.ReadAsync(buffer, 0, buffer.Length);
+                    if (bytesRead == 0)
                         throw new EndOfStreamException();
-                    if (thefile.WriteFile(buffer, readpos, i, fileOpenContext) < 0)
+                    if (thefile.WriteFile(buffer, readpos, bytesRead, fileOpenContext) < 0)
                         throw new IOException("Write failed");
-                    readpos += i;
+                    readpos += bytesRead;
                 }
             }
             finally

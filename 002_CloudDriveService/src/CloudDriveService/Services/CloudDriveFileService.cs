@@ -516,17 +516,17 @@ namespace CloudDriveService.Services
             {
                 return null;
             }
-            FileTreeItem newftp = await CloudDriveManager.cloudAPIList.MountArchiveToCurrent(file, null);
-            return GetCloudDriveFileFromFileTreeItem(newftp, context);
+            FileTreeItem mounted = await CloudDriveManager.cloudAPIList.MountArchiveToCurrent(file, null);
+            return GetCloudDriveFileFromFileTreeItem(mounted, context);
         }
         public override async Task<UnmountArchiveResult> UnmountArchive(FileRequest request, ServerCallContext context)
         {
-            FileTreeItem? ftp = await GetFileTreeItemByPath(request.Path);
-            if (ftp == null)
+            FileTreeItem? file = await GetFileTreeItemByPath(request.Path);
+            if (file == null)
             {
                 return null;
             }
-            string result = await CloudDriveManager.cloudAPIList.UnmountArchive(ftp);
+            string result = await CloudDriveManager.cloudAPIList.UnmountArchive(file);
 
             return new UnmountArchiveResult { Result = result };
         }

@@ -297,19 +297,19 @@ namespace CloudDriveService.Services
         }
         public override async Task<FileOperationResult> DeleteFiles(MultiFileRequest request, ServerCallContext context)
         {
-            List<FileTreeItem?> tobedelets = new List<FileTreeItem?>();
+            List<FileTreeItem?> toDelete = new List<FileTreeItem?>();
             try
             {
                 foreach (string path in request.Path)
                 {
                     FileTreeItem? file = await GetFileTreeItemByPath(path);
-                    tobedelets.Add(file);
+                    toDelete.Add(file);
                 }
 
                 // The delete is sent to the parent of the first path, so every path is expected to
                 // share that parent. An empty request or an unresolved first path throws here, and
                 // the catch reports it.
-                if ((await tobedelets[0].Parent.DeleteFiles(tobedelets, true)))
+                if ((await toDelete[0].Parent.DeleteFiles(toDelete, true)))
                 {
                     return new FileOperationResult
                     {

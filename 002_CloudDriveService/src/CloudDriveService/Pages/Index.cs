@@ -31,7 +31,7 @@ namespace CloudDriveService.Pages
                 content.AddAttribute(7, "SharedInfoManager", (ShareInfoManagerBase)new ShareInfoManager());
                 content.AddAttribute(8, "MountDataManager", (MountDataBase)mountData);
                 content.AddAttribute(9, "LocalFileManager", (LocalFileManagerBase)localFileManager);
-                content.AddAttribute(10, "FilePath", (Func<SelectableItemBase, string>)(item => ((SelectableItem)item).GetFiledPath()));
+                content.AddAttribute(10, "FilePath", (Func<SelectableItemBase, string>)(item => ((SelectableItem)item).GetFilePath()));
                 content.CloseComponent();
                 content.CloseElement();
             }));

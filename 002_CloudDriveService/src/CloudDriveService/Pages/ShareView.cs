@@ -38,7 +38,7 @@ namespace CloudDriveService.Pages
         private string StaticURL(SelectableItem item, bool preview)
         {
             var page = new Uri(navman.BaseUri);
-            return $"{navman.BaseUri}static/{page.Scheme}/{page.Authority}/{preview}/{item.GetFiledPath()}";
+            return $"{navman.BaseUri}static/{page.Scheme}/{page.Authority}/{preview}/{item.GetFilePath()}";
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -54,7 +54,7 @@ namespace CloudDriveService.Pages
             foreach (var item in items)
             {
                 builder.OpenElement(3, "div");
-                builder.SetKey(item.GetFiledPath());
+                builder.SetKey(item.GetFilePath());
                 builder.AddAttribute(4, "class", "card");
                 builder.AddAttribute(5, "style", "margin: 10px");
                 builder.OpenElement(6, "div");
@@ -67,7 +67,7 @@ namespace CloudDriveService.Pages
                     builder.AddAttribute(10, "style", "height: 70vh");
                     builder.OpenComponent<FileBrowser>(11);
                     builder.AddAttribute(12, "Root", (SelectableItemBase)item);
-                    builder.AddAttribute(13, "FilePath", (Func<SelectableItemBase, string>)(i => ((SelectableItem)i).GetFiledPath()));
+                    builder.AddAttribute(13, "FilePath", (Func<SelectableItemBase, string>)(i => ((SelectableItem)i).GetFilePath()));
                     builder.CloseComponent();
                     builder.CloseElement();
                 }

@@ -293,7 +293,7 @@ namespace CloudDriveService.ServerData
         /// <summary>
         /// Escapes the whole path, '/' included, into a single URL-safe string.
         /// </summary>
-        public string GetFiledPath()
+        public string GetFilePath()
         {
             return Uri.EscapeDataString(item.FullPathDisplayName);
         }

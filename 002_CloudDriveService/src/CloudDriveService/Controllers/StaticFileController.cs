@@ -40,16 +40,16 @@ namespace CloudDriveService.Controllers
             path = Unescape(path, 4);
             var urlPrefix = $"{scheme}://{host}/static/{scheme}/{host}/False";
             FileTreeItem file;
-            if (path.EndsWith(StaticPageData.PlayListSurfix))
+            if (path.EndsWith(StaticPageData.PlayListSuffix))
             {
-                var item = await Find(path[..^StaticPageData.PlayListSurfix.Length]);
+                var item = await Find(path[..^StaticPageData.PlayListSuffix.Length]);
                 if (item == null)
                     return NotFound();
                 file = await StaticPageData.GetPlayListFile(item.IsDirectory ? item : item.Parent, urlPrefix);
             }
-            else if (path.EndsWith(StaticPageData.MpvPlayListSurfix))
+            else if (path.EndsWith(StaticPageData.MpvPlayListSuffix))
             {
-                var item = await Find(path[..^StaticPageData.MpvPlayListSurfix.Length]);
+                var item = await Find(path[..^StaticPageData.MpvPlayListSuffix.Length]);
                 if (item == null)
                     return NotFound();
                 file = item.IsDirectory ? await StaticPageData.GetMpvPlayList(item, urlPrefix) : await StaticPageData.GetMpvFilePlayList(item, urlPrefix);

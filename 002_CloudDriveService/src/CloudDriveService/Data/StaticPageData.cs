@@ -13,8 +13,8 @@ namespace CloudDriveService.Data
     /// </summary>
     public static class StaticPageData
     {
-        public static readonly string PlayListSurfix = ".clfsplaylist.m3u";
-        public static readonly string MpvPlayListSurfix = ".clfsplaylist.mpvplaylist";
+        public static readonly string PlayListSuffix = ".clfsplaylist.m3u";
+        public static readonly string MpvPlayListSuffix = ".clfsplaylist.mpvplaylist";
 
         /// <summary>
         /// Builds an extended M3U of the folder's media files only; other files are skipped.

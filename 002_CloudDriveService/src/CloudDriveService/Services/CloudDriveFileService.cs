@@ -780,8 +780,8 @@ namespace CloudDriveService.Services
                     (MimeTypeMap.ImageExtensions.Contains(fileExt) ? $"{httpContext.Request.Scheme}://{context.Host}/redirectthumbnail/Preview/{Uri.EscapeDataString(sf.FullPathDisplayName)}" : ""),
                 DownloadFileUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}",
                 PreviewFileUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/True/{Uri.EscapeDataString(sf.FullPathDisplayName)}",
-                PlayListUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.PlayListSurfix}",
-                MpvplayUrl = $"mpvplay://{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.MpvPlayListSurfix}",
+                PlayListUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.PlayListSuffix}",
+                MpvplayUrl = $"mpvplay://{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.MpvPlayListSuffix}",
                 OriginalPath = "",
                 Size = sf.Size,
                 CloudAPI = (!sf.GetType().IsAssignableTo(typeof(CloudItem))) ? null : 

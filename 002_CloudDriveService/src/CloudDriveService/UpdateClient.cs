@@ -15,7 +15,7 @@ namespace CloudDriveService
         /// <summary>
         /// 12 * 3600 * 1000 = 43,200,000 ms, which fits in an int.
         /// </summary>
-        private const int checkUpdateInteval = 12 * 3600 * 1000; //12 hours
+        private const int checkUpdateInterval = 12 * 3600 * 1000; //12 hours
         /// <summary>
         /// Static, so whatever last arrived through UpdatesAvailable is visible to every reader,
         /// not just this instance.
@@ -32,7 +32,7 @@ namespace CloudDriveService
         public UpdateClient(string subappid, string channel, string clientstr, IConfiguration config)
             : base("CloudDriveService", subappid, Enum.Parse<UpdateChannel>(channel, true), clientstr,
                   new Version(FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductVersion)
-                  , updateFileDir, checkUpdateInteval)
+                  , updateFileDir, checkUpdateInterval)
         {
             Configuration = config;
             WatchForUpdates();

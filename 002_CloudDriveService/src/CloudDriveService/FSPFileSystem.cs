@@ -916,6 +916,6 @@ namespace CloudDriveService
     {
         public long uid;
         public long gid;
-        public Mono.Unix.Native.FilePermissions filePermisions;
+        public Mono.Unix.Native.FilePermissions filePermissions;
     }
 }

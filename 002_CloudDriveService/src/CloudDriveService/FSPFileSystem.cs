@@ -45,21 +45,21 @@ namespace CloudDriveService
 
         public async Task<FileTreeItem> FindFileByPath(string path)
         {  
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(FullPath(path)));
+            return (await CloudDriveManager.cloudAPIList.Root.FindFileByPath(FullPath(path)));
         }
 
         protected async Task<FileTreeItem> Root()
         {
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(RootPath));
+            return (await CloudDriveManager.cloudAPIList.Root.FindFileByPath(RootPath));
         }
         public async Task<FileTreeItem> FindParentFileByPath(string path)
         {
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindParentFileByPath(FullPath(path)));
+            return (await CloudDriveManager.cloudAPIList.Root.FindParentFileByPath(FullPath(path)));
         }
 
         private async Task<DiskSpaceInfo> GetSpaceInfo()
         {
-            var file = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(RootPath);
+            var file = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(RootPath);
             return await file.GetSpaceInfo();
         }
 

@@ -19,7 +19,7 @@ namespace CloudDriveService.Controllers
 
         private static Task<FileTreeItem> Find(string path)
         {
-            return ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(path);
+            return CloudDriveManager.cloudAPIList.Root.FindFileByPath(path);
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace CloudDriveService.Pages
             builder.OpenComponent<AuthorizeView>(0);
             builder.AddAttribute(1, "Authorized", (RenderFragment<AuthenticationState>)(context => content =>
             {
-                var root = (FileTreeItem)CloudDriveManager.cloudAPIList.Root;
+                var root = CloudDriveManager.cloudAPIList.Root;
                 content.OpenElement(2, "div");
                 content.AddAttribute(3, "style", "height: calc(100vh - 60px)");
                 content.OpenComponent<FileBrowser>(4);

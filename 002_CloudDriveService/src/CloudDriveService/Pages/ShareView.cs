@@ -26,7 +26,7 @@ namespace CloudDriveService.Pages
         {
             items = new();
             var share = new ShareInfoManager().FindByCode(Code);
-            var root = (FileTreeItem)CloudDriveManager.cloudAPIList.Root;
+            var root = CloudDriveManager.cloudAPIList.Root;
             foreach (var path in share?.OriginalPaths ?? new())
             {
                 var item = await root.FindFileByPath(path);

@@ -392,7 +392,7 @@ namespace CloudDriveService.Services
                     string parentPath = Path.GetDirectoryName(request.Path).Replace('\\','/');
                     // Path.GetDirectoryName uses the OS separator. The tree expects '/', so
                     // "/a/b.txt" gives "\a" on Windows, and the Replace turns it into "/a".
-                    FileTreeItem? parent = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(parentPath);
+                    FileTreeItem? parent = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(parentPath);
                     if (parent != null)
                         file = await parent.CreateFile(Path.GetFileName(request.Path), true, fileOpenContext);
                 }
@@ -462,7 +462,7 @@ namespace CloudDriveService.Services
                         {
                             // create new file
                             string parentPath = Path.GetDirectoryName(requestStream.Current.Path).Replace('\\', '/');
-                            FileTreeItem? parent = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(parentPath);
+                            FileTreeItem? parent = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(parentPath);
                             if (parent != null)
                                 file = await parent.CreateFile(Path.GetFileName(requestStream.Current.Path), true, fileOpenContext);
                         }
@@ -751,7 +751,7 @@ namespace CloudDriveService.Services
         {
             // Every path resolves from the shared root, so paths are absolute in the combined
             // tree.
-            var r = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(path);
+            var r = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(path);
             return r;
         }
 
@@ -787,7 +787,7 @@ namespace CloudDriveService.Services
                 CloudAPI = (!sf.GetType().IsAssignableTo(typeof(CloudItem))) ? null : 
                     new CloudDriveSrv.Protos.CloudAPI { Name = ((CloudItem)sf).CloudAPI.Name, UserName = ((CloudItem)sf).CloudAPI.UserName },
                 IsDirectory = sf.FileType == FileType.Directory,
-                IsRoot = sf == (FileTreeItem)CloudDriveManager.cloudAPIList.Root,
+                IsRoot = sf == CloudDriveManager.cloudAPIList.Root,
                 IsCloudDirectory = sf.GetType().IsAssignableTo(typeof(CloudDirectory)),
                 IsCloudRoot = sf.GetType().IsAssignableTo(typeof(CloudRootDirectory)),
                 IsCloudFile = sf.GetType().IsAssignableTo(typeof(CloudFile)),

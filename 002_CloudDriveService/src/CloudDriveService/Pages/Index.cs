@@ -26,11 +26,11 @@ namespace CloudDriveService.Pages
                 content.OpenElement(2, "div");
                 content.AddAttribute(3, "style", "height: calc(100vh - 60px)");
                 content.OpenComponent<FileBrowser>(4);
-                content.AddAttribute(5, "Root", (SelectableItemBase)new SelectableItem(root, root, null));
-                content.AddAttribute(6, "APIManager", (CloudDriveCloudAPIManagerBase)new CloudDriveCloudAPIManager());
-                content.AddAttribute(7, "SharedInfoManager", (ShareInfoManagerBase)new ShareInfoManager());
-                content.AddAttribute(8, "MountDataManager", (MountDataBase)mountData);
-                content.AddAttribute(9, "LocalFileManager", (LocalFileManagerBase)localFileManager);
+                content.AddAttribute(5, "Root", new SelectableItem(root, root, null));
+                content.AddAttribute(6, "APIManager", new CloudDriveCloudAPIManager());
+                content.AddAttribute(7, "SharedInfoManager", new ShareInfoManager());
+                content.AddAttribute(8, "MountDataManager", mountData);
+                content.AddAttribute(9, "LocalFileManager", localFileManager);
                 content.AddAttribute(10, "FilePath", (Func<SelectableItemBase, string>)(item => ((SelectableItem)item).GetFilePath()));
                 content.CloseComponent();
                 content.CloseElement();

@@ -66,7 +66,7 @@ namespace CloudDriveService.Pages
                     builder.OpenElement(9, "div");
                     builder.AddAttribute(10, "style", "height: 70vh");
                     builder.OpenComponent<FileBrowser>(11);
-                    builder.AddAttribute(12, "Root", (SelectableItemBase)item);
+                    builder.AddAttribute(12, "Root", item);
                     builder.AddAttribute(13, "FilePath", (Func<SelectableItemBase, string>)(i => ((SelectableItem)i).GetFilePath()));
                     builder.CloseComponent();
                     builder.CloseElement();

@@ -774,7 +774,7 @@ namespace CloudDriveService.Services
                 CreateTime = ConvertToTimeStamp(sf.CreateTime),
                 AccessTime = ConvertToTimeStamp(sf.AccessTime),
                 WriteTime = ConvertToTimeStamp(sf.WriteTime),
-                FileType = (CloudDriveFile.Types.FileType)(int)sf.FileType,
+                FileType = (CloudDriveFile.Types.FileType)sf.FileType,
                 ThumbnailUrl = sf.ThumbnailURL ?? "",
                 PreviewUrl = sf.CanDirectAccessThumbnailURL ? sf.PreviewURL ?? "" : 
                     (MimeTypeMap.ImageExtensions.Contains(fileExt) ? $"{httpContext.Request.Scheme}://{context.Host}/redirectthumbnail/Preview/{Uri.EscapeDataString(sf.FullPathDisplayName)}" : ""),

@@ -88,8 +88,7 @@ namespace CloudDriveService.ServerData
         {
             try
             {
-                var entries = Directory.GetFileSystemEntries(parentPath).ToList();
-                return entries;
+                return Directory.GetFileSystemEntries(parentPath).ToList();
             }
             catch
             {

@@ -120,7 +120,7 @@ namespace CloudDriveService.ServerData
         /// </summary>
         static CloudDriveMountInfo ConvertToCloudDriveMI(MountInfo info)
         {
-            CloudDriveMountInfo result = new()
+            return new()
             {
                 Name = info.Name,
                 AutoMount = info.AutoMount,
@@ -134,11 +134,10 @@ namespace CloudDriveService.ServerData
                 Uid = info.Uid,
                 Permissions = info.Permissions
             };
-            return result;
         }
         static MountInfo ConvertToLocalMI(CloudDriveMountInfo info)
         {
-            MountInfo result = new()
+            return new()
             {
                 Name = info.Name,
                 AutoMount = info.AutoMount,
@@ -152,7 +151,6 @@ namespace CloudDriveService.ServerData
                 Uid = info.Uid,
                 Permissions = info.Permissions
             };
-            return result;
         }
     }
 }

@@ -702,13 +702,12 @@ namespace CloudDriveService.Services
 
         public override async Task<RunInfo?> GetRunningInfo(Empty request, ServerCallContext context)
         {
-            RunInfo result = new RunInfo
+            return new RunInfo
             {
                 CpuUsage = await SystemTools.GetCPUUsage(),
                 MemUsage = SystemTools.PhysicalMemoryUsed,
                 Uptime = Vars.APIList.UpTime.TotalSeconds
             };
-            return result;
         }
         public override async Task<RuntimeInfo> GetRuntimeInfo(Empty request, ServerCallContext context)
         {
@@ -751,8 +750,7 @@ namespace CloudDriveService.Services
         {
             // Every path resolves from the shared root, so paths are absolute in the combined
             // tree.
-            var r = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(path);
-            return r;
+            return await CloudDriveManager.cloudAPIList.Root.FindFileByPath(path);
         }
 
         /// <summary>
@@ -767,7 +765,7 @@ namespace CloudDriveService.Services
                 return null;
             }
             string fileExt = Path.GetExtension(sf.DisplayName);
-            CloudDriveFile cloudDriveFile = new CloudDriveFile()
+            return new CloudDriveFile()
             {
                 Name = sf.DisplayName,
                 FullPathName = sf.FullPathDisplayName,
@@ -799,7 +797,6 @@ namespace CloudDriveService.Services
                 CanOfflineDownload = sf.GetType().IsAssignableTo(typeof(CloudDirectory)) && ((CloudDirectory)sf).CloudAPI.SupportOfflineFileDownload,
                 HasDetailProperties = sf.HasDetailProperties
             };
-            return cloudDriveFile;
 
         }
 

@@ -442,7 +442,7 @@ namespace CloudDriveService
             {
                 Marshal.Copy(buf, 0, Buffer, ret);
                 BytesTransferred = (UInt32)ret;
-                Host.SendReadResponse(RequestHint, 0, BytesTransferred);
+                Host.SendReadResponse(RequestHint, STATUS_SUCCESS, BytesTransferred);
             }
         }
 
@@ -485,7 +485,7 @@ namespace CloudDriveService
             
             if (ret >= 0)
             {
-                Host.SendWriteResponse(RequestHint, 0, BytesTransferred, ref fileInfo);
+                Host.SendWriteResponse(RequestHint, STATUS_SUCCESS, BytesTransferred, ref fileInfo);
             }
             else
             {

@@ -45,21 +45,21 @@ namespace CloudDriveService
 
         public async Task<FileTreeItem> FindFileByPath(string path)
         {  
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(FullPath(path)));
+            return (await CloudDriveManager.cloudAPIList.Root.FindFileByPath(FullPath(path)));
         }
 
         protected async Task<FileTreeItem> Root()
         {
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(RootPath));
+            return (await CloudDriveManager.cloudAPIList.Root.FindFileByPath(RootPath));
         }
         public async Task<FileTreeItem> FindParentFileByPath(string path)
         {
-            return (await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindParentFileByPath(FullPath(path)));
+            return (await CloudDriveManager.cloudAPIList.Root.FindParentFileByPath(FullPath(path)));
         }
 
         private async Task<DiskSpaceInfo> GetSpaceInfo()
         {
-            var file = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(RootPath);
+            var file = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(RootPath);
             return await file.GetSpaceInfo();
         }
 
@@ -442,7 +442,7 @@ namespace CloudDriveService
             {
                 Marshal.Copy(buf, 0, Buffer, ret);
                 BytesTransferred = (UInt32)ret;
-                Host.SendReadResponse(RequestHint, 0, BytesTransferred);
+                Host.SendReadResponse(RequestHint, STATUS_SUCCESS, BytesTransferred);
             }
         }
 
@@ -485,7 +485,7 @@ namespace CloudDriveService
             
             if (ret >= 0)
             {
-                Host.SendWriteResponse(RequestHint, 0, BytesTransferred, ref fileInfo);
+                Host.SendWriteResponse(RequestHint, STATUS_SUCCESS, BytesTransferred, ref fileInfo);
             }
             else
             {
@@ -916,6 +916,6 @@ namespace CloudDriveService
     {
         public long uid;
         public long gid;
-        public Mono.Unix.Native.FilePermissions filePermisions;
+        public Mono.Unix.Native.FilePermissions filePermissions;
     }
 }

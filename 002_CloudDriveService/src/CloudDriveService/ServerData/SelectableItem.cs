@@ -22,11 +22,11 @@ namespace CloudDriveService.ServerData
         public FileTreeItem item;
         public FileTreeItem Root;
         public string shareCode;
-        public SelectableItem(FileTreeItem i,FileTreeItem root, string sh)
+        public SelectableItem(FileTreeItem item,FileTreeItem root, string shareCode)
         {
-            item = i;
+            this.item = item;
             this.Root = root;
-            shareCode = sh;
+            this.shareCode = shareCode;
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ namespace CloudDriveService.ServerData
         /// <summary>
         /// Escapes the whole path, '/' included, into a single URL-safe string.
         /// </summary>
-        public string GetFiledPath()
+        public string GetFilePath()
         {
             return Uri.EscapeDataString(item.FullPathDisplayName);
         }
@@ -325,12 +325,12 @@ namespace CloudDriveService.ServerData
             {
                 while (readpos < fileStream.Length)
                 {
-                    int i = await fileStream.ReadAsync(buffer, 0, buffer.Length);
-                    if (i == 0)
+                    int bytesRead = await fileStream.ReadAsync(buffer, 0, buffer.Length);
+                    if (bytesRead == 0)
                         throw new EndOfStreamException();
-                    if (thefile.WriteFile(buffer, readpos, i, fileOpenContext) < 0)
+                    if (thefile.WriteFile(buffer, readpos, bytesRead, fileOpenContext) < 0)
                         throw new IOException("Write failed");
-                    readpos += i;
+                    readpos += bytesRead;
                 }
             }
             finally

@@ -297,19 +297,19 @@ namespace CloudDriveService.Services
         }
         public override async Task<FileOperationResult> DeleteFiles(MultiFileRequest request, ServerCallContext context)
         {
-            List<FileTreeItem?> tobedelets = new List<FileTreeItem?>();
+            List<FileTreeItem?> toDelete = new List<FileTreeItem?>();
             try
             {
                 foreach (string path in request.Path)
                 {
                     FileTreeItem? file = await GetFileTreeItemByPath(path);
-                    tobedelets.Add(file);
+                    toDelete.Add(file);
                 }
 
                 // The delete is sent to the parent of the first path, so every path is expected to
                 // share that parent. An empty request or an unresolved first path throws here, and
                 // the catch reports it.
-                if ((await tobedelets[0].Parent.DeleteFiles(tobedelets, true)))
+                if ((await toDelete[0].Parent.DeleteFiles(toDelete, true)))
                 {
                     return new FileOperationResult
                     {
@@ -392,7 +392,7 @@ namespace CloudDriveService.Services
                     string parentPath = Path.GetDirectoryName(request.Path).Replace('\\','/');
                     // Path.GetDirectoryName uses the OS separator. The tree expects '/', so
                     // "/a/b.txt" gives "\a" on Windows, and the Replace turns it into "/a".
-                    FileTreeItem? parent = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(parentPath);
+                    FileTreeItem? parent = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(parentPath);
                     if (parent != null)
                         file = await parent.CreateFile(Path.GetFileName(request.Path), true, fileOpenContext);
                 }
@@ -462,7 +462,7 @@ namespace CloudDriveService.Services
                         {
                             // create new file
                             string parentPath = Path.GetDirectoryName(requestStream.Current.Path).Replace('\\', '/');
-                            FileTreeItem? parent = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(parentPath);
+                            FileTreeItem? parent = await CloudDriveManager.cloudAPIList.Root.FindFileByPath(parentPath);
                             if (parent != null)
                                 file = await parent.CreateFile(Path.GetFileName(requestStream.Current.Path), true, fileOpenContext);
                         }
@@ -516,17 +516,17 @@ namespace CloudDriveService.Services
             {
                 return null;
             }
-            FileTreeItem newftp = await CloudDriveManager.cloudAPIList.MountArchiveToCurrent(file, null);
-            return GetCloudDriveFileFromFileTreeItem(newftp, context);
+            FileTreeItem mounted = await CloudDriveManager.cloudAPIList.MountArchiveToCurrent(file, null);
+            return GetCloudDriveFileFromFileTreeItem(mounted, context);
         }
         public override async Task<UnmountArchiveResult> UnmountArchive(FileRequest request, ServerCallContext context)
         {
-            FileTreeItem? ftp = await GetFileTreeItemByPath(request.Path);
-            if (ftp == null)
+            FileTreeItem? file = await GetFileTreeItemByPath(request.Path);
+            if (file == null)
             {
                 return null;
             }
-            string result = await CloudDriveManager.cloudAPIList.UnmountArchive(ftp);
+            string result = await CloudDriveManager.cloudAPIList.UnmountArchive(file);
 
             return new UnmountArchiveResult { Result = result };
         }
@@ -702,13 +702,12 @@ namespace CloudDriveService.Services
 
         public override async Task<RunInfo?> GetRunningInfo(Empty request, ServerCallContext context)
         {
-            RunInfo result = new RunInfo
+            return new RunInfo
             {
                 CpuUsage = await SystemTools.GetCPUUsage(),
                 MemUsage = SystemTools.PhysicalMemoryUsed,
                 Uptime = Vars.APIList.UpTime.TotalSeconds
             };
-            return result;
         }
         public override async Task<RuntimeInfo> GetRuntimeInfo(Empty request, ServerCallContext context)
         {
@@ -751,8 +750,7 @@ namespace CloudDriveService.Services
         {
             // Every path resolves from the shared root, so paths are absolute in the combined
             // tree.
-            var r = await ((FileTreeItem)CloudDriveManager.cloudAPIList.Root).FindFileByPath(path);
-            return r;
+            return await CloudDriveManager.cloudAPIList.Root.FindFileByPath(path);
         }
 
         /// <summary>
@@ -767,27 +765,27 @@ namespace CloudDriveService.Services
                 return null;
             }
             string fileExt = Path.GetExtension(sf.DisplayName);
-            CloudDriveFile cloudDriveFile = new CloudDriveFile()
+            return new CloudDriveFile()
             {
                 Name = sf.DisplayName,
                 FullPathName = sf.FullPathDisplayName,
                 CreateTime = ConvertToTimeStamp(sf.CreateTime),
                 AccessTime = ConvertToTimeStamp(sf.AccessTime),
                 WriteTime = ConvertToTimeStamp(sf.WriteTime),
-                FileType = (CloudDriveFile.Types.FileType)(int)sf.FileType,
+                FileType = (CloudDriveFile.Types.FileType)sf.FileType,
                 ThumbnailUrl = sf.ThumbnailURL ?? "",
                 PreviewUrl = sf.CanDirectAccessThumbnailURL ? sf.PreviewURL ?? "" : 
                     (MimeTypeMap.ImageExtensions.Contains(fileExt) ? $"{httpContext.Request.Scheme}://{context.Host}/redirectthumbnail/Preview/{Uri.EscapeDataString(sf.FullPathDisplayName)}" : ""),
                 DownloadFileUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}",
                 PreviewFileUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/True/{Uri.EscapeDataString(sf.FullPathDisplayName)}",
-                PlayListUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.PlayListSurfix}",
-                MpvplayUrl = $"mpvplay://{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.MpvPlayListSurfix}",
+                PlayListUrl = $"{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.PlayListSuffix}",
+                MpvplayUrl = $"mpvplay://{httpContext.Request.Scheme}://{context.Host}/static/{httpContext.Request.Scheme}/{context.Host}/False/{Uri.EscapeDataString(sf.FullPathDisplayName)}{CloudDriveService.Data.StaticPageData.MpvPlayListSuffix}",
                 OriginalPath = "",
                 Size = sf.Size,
                 CloudAPI = (!sf.GetType().IsAssignableTo(typeof(CloudItem))) ? null : 
                     new CloudDriveSrv.Protos.CloudAPI { Name = ((CloudItem)sf).CloudAPI.Name, UserName = ((CloudItem)sf).CloudAPI.UserName },
                 IsDirectory = sf.FileType == FileType.Directory,
-                IsRoot = sf == (FileTreeItem)CloudDriveManager.cloudAPIList.Root,
+                IsRoot = sf == CloudDriveManager.cloudAPIList.Root,
                 IsCloudDirectory = sf.GetType().IsAssignableTo(typeof(CloudDirectory)),
                 IsCloudRoot = sf.GetType().IsAssignableTo(typeof(CloudRootDirectory)),
                 IsCloudFile = sf.GetType().IsAssignableTo(typeof(CloudFile)),
@@ -799,7 +797,6 @@ namespace CloudDriveService.Services
                 CanOfflineDownload = sf.GetType().IsAssignableTo(typeof(CloudDirectory)) && ((CloudDirectory)sf).CloudAPI.SupportOfflineFileDownload,
                 HasDetailProperties = sf.HasDetailProperties
             };
-            return cloudDriveFile;
 
         }
 

@@ -20,7 +20,7 @@ namespace Zenbevan.CloudAPI.Data
         /// <summary>
         /// Builds the directory tree recursively; every total includes all nested entries.
         /// </summary>
-        public SharedDirectoryInfo ConvertoToSharedDirectoryInfo()
+        public SharedDirectoryInfo ConvertToSharedDirectoryInfo()
         {
             SharedDirectoryInfo dir = new SharedDirectoryInfo();
             dir.Name = this.dir_name;
@@ -64,7 +64,7 @@ namespace Zenbevan.CloudAPI.Data
                 dir.Folders = new List<SharedDirectoryInfo>();
                 foreach (var item in this.dirs)
                 {
-                    var thisdir = item.ConvertoToSharedDirectoryInfo();
+                    var thisdir = item.ConvertToSharedDirectoryInfo();
                     // Adds each child's totals after its recursive conversion, so the counts roll
                     // up through every level.
                     dir.TotalFiles +=thisdir.TotalFiles;
@@ -89,7 +89,7 @@ namespace Zenbevan.CloudAPI.Data
         public List<string> files { get; set; }
         public List<Cloud115SharedFolder> sub_fold { get; set; }
 
-        public SharedDirectoryInfo ConvertoToSharedDirectoryInfo()
+        public SharedDirectoryInfo ConvertToSharedDirectoryInfo()
         {
             SharedDirectoryInfo dir = new SharedDirectoryInfo();
             dir.Name = this.fold_name;
@@ -121,7 +121,7 @@ namespace Zenbevan.CloudAPI.Data
                 dir.Folders = new List<SharedDirectoryInfo>();
                 foreach (var item in this.sub_fold)
                 {
-                    var thisdir = item.ConvertoToSharedDirectoryInfo();
+                    var thisdir = item.ConvertToSharedDirectoryInfo();
                     dir.TotalFiles += thisdir.TotalFiles;
                     dir.TotalFolders += thisdir.TotalFolders;
                     dir.TotalSize += thisdir.TotalSize;

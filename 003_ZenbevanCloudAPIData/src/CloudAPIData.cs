@@ -507,7 +507,7 @@ namespace Zenbevan.CloudAPI.Data {
     /// <summary>
     /// 执行程序的参数。
     /// </summary>
-    public class ProcessStartParamenter {
+    public class ProcessStartParameter {
         /// <summary>
         /// 要启动的程序名字。
         /// </summary>

@@ -341,7 +341,7 @@ namespace Zenbevan.CloudAPI.Data
         /// below that folder, because each child's totals are added into its parent after the child
         /// has been converted.
         /// </summary>
-        public SharedDirectoryInfo ConvertoToSharedDirectoryInfo()
+        public SharedDirectoryInfo ConvertToSharedDirectoryInfo()
         {
             // Files and Folders stay null when FileList or DirList is null, so callers must check
             // for null and not only for an empty list.
@@ -381,7 +381,7 @@ namespace Zenbevan.CloudAPI.Data
                 {
                     // Recursive call with no depth limit. Nesting depth in the JSON decides how
                     // deep the stack goes.
-                    SharedDirectoryInfo d = dir.ConvertoToSharedDirectoryInfo();
+                    SharedDirectoryInfo d = dir.ConvertToSharedDirectoryInfo();
                     info.TotalFiles += d.TotalFiles;
                     info.TotalFolders += d.TotalFolders;
                     info.TotalSize += d.TotalSize;

@@ -211,7 +211,7 @@ namespace Zenbevan.CloudAPI.Data
     /// <summary>
     /// Reply to a rapid upload. errno must be checked before info is used.
     /// </summary>
-    public class CloudBaiduRapidUploadResonpse
+    public class CloudBaiduRapidUploadResponse
     {
         public int errno { get; set; }
         public CloudBaiduUploadFileResult info { get; set; }

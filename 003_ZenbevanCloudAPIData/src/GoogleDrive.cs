@@ -51,7 +51,7 @@ namespace Zenbevan.CloudAPI.Data
 
 
     //文件列表下取得的信息
-    public class GoogldDriveFile
+    public class GoogleDriveFile
     {
         public string id { get; set; }
         public string name { get; set; }
@@ -67,7 +67,7 @@ namespace Zenbevan.CloudAPI.Data
         public string kind { get; set; }
         public string nextPageToken { get; set; }
         [JsonPropertyName("files")]
-        public List<GoogldDriveFile> files { get; set; }
+        public List<GoogleDriveFile> files { get; set; }
     }
 
     //外部驱动接口与resume接口上传的文件名
@@ -77,7 +77,7 @@ namespace Zenbevan.CloudAPI.Data
     }
 
     //files.create 方法创建文件后服务器返回的响应
-    public class GoogleDriveUploadFileInitResonse
+    public class GoogleDriveUploadFileInitResponse
     {
         public string id { get; set; }
         public string kind { get; set; }

@@ -314,7 +314,7 @@ namespace Zenbevan.CloudAPI.Data {
         public long parentId { get; set; }
     }
 
-    public class WocloudBFolerList {
+    public class WocloudBFolderList {
         public long last_update { get; set; }
         public List<WocloudBFolder> bfolders { get; set; }
     }
@@ -325,7 +325,7 @@ namespace Zenbevan.CloudAPI.Data {
     /// </summary>
     public class WocloudBFolderListResult {
         public long responsetime { get; set; }
-        public WocloudBFolerList data { get; set; }
+        public WocloudBFolderList data { get; set; }
     }
 
     public class WocloudPageItemFile {

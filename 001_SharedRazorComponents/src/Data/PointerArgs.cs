@@ -18,6 +18,6 @@ namespace SharedRazorComponents.Data
         public int buttons { get; set; }
         public bool longTouch { get; set; }
         public double MovedHorizontal { get; set; }
-        public double MovedVertial { get; set; }
+        public double MovedVertical { get; set; }
     }
 }

@@ -313,8 +313,8 @@ namespace SharedRazorComponents.Pages
             await SwitchCurrentToFullSize();
         }
 
-        [JSInvokable("OnPhotoSwipteDestroyed")]
-        public async Task OnPhotoSwipteDestroyed()
+        [JSInvokable("OnPhotoSwipeDestroyed")]
+        public async Task OnPhotoSwipeDestroyed()
         {
             await FileBrowser.QuitPreview(currentItem);
         }

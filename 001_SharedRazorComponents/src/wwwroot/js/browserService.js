@@ -53,7 +53,7 @@
         },
 
         // Opens the gallery; the three method names are called on dotnet while it runs, and
-        // OnPhotoSwipeClosed / OnPhotoSwipteDestroyed when it closes.
+        // OnPhotoSwipeClosed / OnPhotoSwipeDestroyed when it closes.
         photoSwipeCreateGallery: function (dotnet, pswpElement, items, options, gettingDataMethod, afterChangeMethod, doubleTapZoomMethod) {
             options.history = false;
             options.getDoubleTapZoom = function (isMouseClick, item) {
@@ -74,7 +74,7 @@
             });
             g.listen('destroy', function () {
                 if (gallery === g) gallery = null;
-                dotnet.invokeMethodAsync('OnPhotoSwipteDestroyed');
+                dotnet.invokeMethodAsync('OnPhotoSwipeDestroyed');
             });
             g.init();
         },

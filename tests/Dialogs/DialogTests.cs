@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using SharedRazorComponents.Data;
 using SharedRazorComponents.Pages;
@@ -127,6 +128,16 @@ namespace Tests.Dialogs
             var none = await Client("1.0.1").GetUpdate();
             Assert.True(none.UpdateSuccess);
             Assert.False(none.HasUpdate);
+            // The service's updater (appsettings.json) installs each update; the next one with a same-named file must bring its own.
+            var service = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "002_CloudDriveService", "src", "appsettings.json")).Build();
+            var exec = Directory.CreateDirectory(Path.Combine(Dir, "exec")).FullName;
+            Task Install() => SystemCommands.ExecuteAsync(service["UpdateCommand"], service["UpdateParameters"].Replace("$UPDATEFILEDIR", Path.Combine(Dir, "UpdateFiles")).Replace("$EXECDIR", exec));
+            await Install();
+            Directory.CreateDirectory(Path.Combine(release, "1.0.2"));
+            File.WriteAllText(Path.Combine(release, "1.0.2", "new.bin"), "payload 2");
+            Assert.True((await Client("1.0.1").GetUpdate()).HasUpdate);
+            await Install();
+            Assert.Equal("payload 2", File.ReadAllText(Path.Combine(exec, "new.bin")));
             Directory.CreateDirectory(Path.Combine(release, "1.02"));
             Assert.False((await Client("1.0.1").GetUpdate()).UpdateSuccess);
             CloudFSUpdateClient.BaseURL = url + "/page/";

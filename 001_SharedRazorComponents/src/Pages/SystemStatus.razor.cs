@@ -25,7 +25,7 @@ namespace SharedRazorComponents.Pages
         private readonly PeriodicTimer refreshTimer = new PeriodicTimer(TimeSpan.FromSeconds(3));
         private RunState runState;
         /// <summary>
-        /// Set once a check has run, so "no update" is said only after a check.
+        /// Set when the last check succeeded, so "no update" is said only after a successful check.
         /// </summary>
         private bool updateChecked = false;
         private bool busy = false;
@@ -145,7 +145,7 @@ namespace SharedRazorComponents.Pages
         private async Task OnCheckUpdateClicked()
         {
             await Run(SystemStatusHandler.CheckUpdate);
-            updateChecked = true;
+            updateChecked = msg == "";
         }
 
         private async Task OnUpdateClicked()
